@@ -1,0 +1,6 @@
+namespace MovieStudio
+{
+  public partial class ItemCuttingStartEndDialog : Dialogs.BaseWindow
+  {
+  }
+}
