@@ -210,10 +210,10 @@ namespace MovieStudio
 
             // Update times below the controls
             AdvCuttingTimelinePanel.TimesStruct s = this.cuttingTimelinePanel.GetTimesStruct();
-            this.tb1.Text = utils.FormatTimeString(s.fOriginalMovieTime);
-            this.tb2.Text = utils.FormatTimeString(s.fSelectedCutTime);
-            this.tb3.Text = utils.FormatTimeString(s.fTotalCuttingTime);
-            this.tb4.Text = utils.FormatTimeString(s.fRemainingMovieTime);
+            this.tb1.Text = Classes.utils.FormatTimeString(s.fOriginalMovieTime);
+            this.tb2.Text = Classes.utils.FormatTimeString(s.fSelectedCutTime);
+            this.tb3.Text = Classes.utils.FormatTimeString(s.fTotalCuttingTime);
+            this.tb4.Text = Classes.utils.FormatTimeString(s.fRemainingMovieTime);
         }
 
         private void cuttingTimelinePanel_OnSkipToTime(double fTime)
@@ -231,13 +231,13 @@ namespace MovieStudio
         private void Textbox_PreviewKeyDown2(object sender, KeyEventArgs e)
         {
             TextBox tb = sender as TextBox;
-            utils.CheckKeyDownTimeEdit(e, tb, 2);
+            Classes.utils.CheckKeyDownTimeEdit(e, tb, 2);
         }
 
         private void Textbox_PreviewKeyDown3(object sender, KeyEventArgs e)
         {
             TextBox tb = sender as TextBox;
-            utils.CheckKeyDownTimeEdit(e, tb, 3);
+            Classes.utils.CheckKeyDownTimeEdit(e, tb, 3);
         }
 
         private void btnRemove_Click(object sender, RoutedEventArgs e)

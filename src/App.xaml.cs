@@ -1,5 +1,6 @@
 using Adav2.Interop;
 using Ash_Inet;
+using Ash_Lang2;
 using Ash_Lang2.Interop;
 using Common;
 using Common.Logging.Classes;
@@ -10,8 +11,6 @@ using MovieStudio.Classes;
 using MovieStudio.Classes.Valueconverter;
 using MovieStudio.Dialogs;
 using MovieStudio.Interop;
-using MovieStudio.Interop.ProfileXml;
-using MovieStudio.Overwrites;
 using MovieStudio.Properties;
 using MovieStudio.Windows.Background;
 using Peru;

@@ -18,7 +18,9 @@ namespace MovieStudio
             RC1 = 3,
             RC2 = 4,
             RC3 = 5,
-            Stable = 6
+            Stable = 6,
+            Trial_Limited = 7,
+            Trial_Full = 8
         }
 
         public static VersionStates VersionState = VersionStates.Stable;

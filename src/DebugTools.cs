@@ -2,7 +2,6 @@ using System;
  using MovieStudio.Classes;
 using Peru;
 using System.Windows.Media.Imaging;
-using FreeImageAPI;
 using MovieStudio.Interop.ItemData;
 using MovieStudio.Interop.ThemeXml;
 using System.Windows.Media;
@@ -103,7 +102,7 @@ namespace MovieStudio
 
                     // The flag limits theme.png to the first background, so later backgrounds do
                     // not overwrite it.
-                    if (!bThemeBackgroundAdded && item.ThemeType == MovieStudio.Interop.ThemeXml.ThemeItem.ThemeTypeEnum.TTBackground)
+                    if (!bThemeBackgroundAdded && item.ThemeType == MovieStudio.Interop.ThemeXml.ThemeItem.ThemeTypeEnum.BACKGROUND)
                     {
                         bThemeBackgroundAdded = true;
                         BitmapSource source = createBitmapFromThemeBackground(item, false);
@@ -114,10 +113,10 @@ namespace MovieStudio
                     // Item types other than background and subtitle get no thumbnail.
                     switch (item.ThemeType)
                     {
-                        case Interop.ThemeXml.ThemeItem.ThemeTypeEnum.TTBackground:
+                        case Interop.ThemeXml.ThemeItem.ThemeTypeEnum.BACKGROUND:
                             img = createBitmapFromThemeBackground(item, true);
                             break;
-                        case Interop.ThemeXml.ThemeItem.ThemeTypeEnum.TTSubtitle:
+                        case Interop.ThemeXml.ThemeItem.ThemeTypeEnum.SUBTITLE:
                             img = createBitmapFromThemeSubtitle(item);
                             break;
                     }

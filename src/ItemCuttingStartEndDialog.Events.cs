@@ -226,7 +226,7 @@ namespace MovieStudio
     private void Textbox_PreviewKeyDown2(object sender, KeyEventArgs e)
     {
       System.Windows.Controls.TextBox tbEdit = sender as System.Windows.Controls.TextBox;
-      utils.CheckKeyDownTimeEdit(e, tbEdit, 2);
+      Classes.utils.CheckKeyDownTimeEdit(e, tbEdit, 2);
     }
     
     /// <summary>
@@ -235,7 +235,7 @@ namespace MovieStudio
     private void Textbox_PreviewKeyDown3(object sender, KeyEventArgs e)
     {
       System.Windows.Controls.TextBox tbEdit = sender as System.Windows.Controls.TextBox;
-      utils.CheckKeyDownTimeEdit(e, tbEdit, 3);
+      Classes.utils.CheckKeyDownTimeEdit(e, tbEdit, 3);
     }
 
     private void Button_HelpClick(object sender, RoutedEventArgs e)

@@ -345,7 +345,7 @@ namespace MovieStudio
         private void Textbox_PreviewKeyDown2(object sender, KeyEventArgs e)
         {
             TextBox tb = sender as TextBox;
-            utils.CheckKeyDownTimeEdit(e, tb, 2);
+            Classes.utils.CheckKeyDownTimeEdit(e, tb, 2);
         }
 
         /**
@@ -357,7 +357,7 @@ namespace MovieStudio
         private void Textbox_PreviewKeyDown3(object sender, KeyEventArgs e)
         {
             TextBox tb = sender as TextBox;
-            utils.CheckKeyDownTimeEdit(e, tb, 3);
+            Classes.utils.CheckKeyDownTimeEdit(e, tb, 3);
         }
 
         /**

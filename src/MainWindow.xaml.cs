@@ -11,22 +11,16 @@ using LangID2.Interop;
 using Ash_Inet;
 using MovieStudio.Classes;
 using Peru;
-using Peru.Extensions;
-using Peru.AppBase;
 using Ash_Lang2;
 using Ash_Lang2.Interop;
 using Common;
-using Common.Classes;
 using MovieStudio.Dialogs;
 using MovieStudio.Convert;
 using MovieStudio.CutCommercial;
 using System.Windows.Threading;
 using System.Threading;
-using Peru.AppBase.Application;
 using MovieStudio.Controls;
 using System.Linq;
-using Peru.Controls.Extensions;
-using Peru.Controls;
 using MovieStudio.Interfaces;
 using Common.Logging.Interfaces;
 using Common.Logging.Classes;
@@ -236,7 +230,7 @@ namespace MovieStudio
             Moviestudio.Instance.InitGUI(Codeman.ApplicationName,
                                          Codeman.ProductNumber,
                                          Codeman.UpdateVersionShort,
-                                         (Codeman.VersionState < Codeman.VersionStates.BetaRelease),
+                                         (Codeman.VersionState < Codeman.VersionStates.Stable),
                                          Codeman.WindowsRegistryKey,
                                          AshLangManager.CurrentLanguage.FullID);
             // clear cache
@@ -690,7 +684,7 @@ namespace MovieStudio
             return ((App)System.Windows.Application.Current).ThemesBaseUri;
         }
 
-        public bool GuessCanHandleFile(Peru.Uri uri, Filetypes[] filetype)
+        public bool GuessCanHandleFile(Peru.Uri uri, params Filetypes[] filetype)
         {
             string sExt = Pathes.GetFileExtension(uri);
 
@@ -707,7 +701,7 @@ namespace MovieStudio
                         return true;
                 }
             }
-            else if (filetype.Contains(Filetypes.ProjectFile) || filetype.Contains(Filetypes.MovieStudioProject))
+            else if (filetype.Contains(Filetypes.ProjectFile))
             {
                 // A project file is recognized only by the ".xml" extension, compared
                 // case-insensitively. Its content is not checked.

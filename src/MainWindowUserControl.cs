@@ -411,7 +411,7 @@ namespace MovieStudio
             // last folder.
             m_FileListBoxVideo = new DragDropFileListbox(this.VideofilesListbox,
                                                         new SimpleDirParser(),
-                                                        new Filetypes[] { Filetypes.IMAGE, Filetypes.VIDEO },
+                                                        new Filetypes[] { Filetypes.Image, Filetypes.Video },
                                                         GlobalDefines.PREVIEWITEMTYPE_VIDEO,
                                                         GlobalDefines.REG_LASTFOLDER_VIDEOITEMTREEVIEW);
 			
@@ -437,7 +437,7 @@ namespace MovieStudio
             // audio tab
             m_FileListBoxAudio = new DragDropFileListbox(this.AudiofilesListbox,
                                                         new SimpleDirParser(),
-                                                        new Filetypes[] {Filetypes.AUDIO},
+                                                        new Filetypes[] {Filetypes.Audio},
                                                         GlobalDefines.PREVIEWITEMTYPE_AUDIO,
                                                         GlobalDefines.REG_LASTFOLDER_AUDIOITEMTREEVIEW);
 			

@@ -3,12 +3,11 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Collections.Generic;
 using MovieStudio.Dialogs;
-using Ash_Inet.Ash_Inet2;
+using static Ash_Inet.Ash_Inet2;
 using Ash_Lang2.Interop;
 using Common;
 using MovieStudio.Classes;
 using System.Resources;
-using Microsoft.Windows.Controls;
 using Peru;
 using MovieStudio.Interop;
 

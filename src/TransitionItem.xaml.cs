@@ -31,7 +31,7 @@ namespace MovieStudio
             // Bindings resolve against this control's own properties.
             this.DataContext = this;
 
-            m_data.URI = effectXml.GetEffectUri();
+            m_data.URI = effectXml.GetEffectUriRelative();
             m_iconURI = effectXml.GetIconURIForSize(96);
             m_sName = Ash_Lang2.AshLangManager.GetLocalString(effectXml.GetTextID(), effectXml.GetDefaultText());        
             ((ItemData)m_data).Duration = fDuration;    

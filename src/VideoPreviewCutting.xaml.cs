@@ -152,7 +152,7 @@ namespace MovieStudio
         {
             if (this.Preview != null)
             {
-                return Preview.QueryDoubleAttribute(VideoPreview.Attribute.kTimeMillis);
+                return Preview.QueryDoubleAttribute(VideoPreview.Attribute.GetTimeResult);
             }
             return 0;
         }
@@ -219,7 +219,7 @@ namespace MovieStudio
                 {
                     return false;
                 }
-                return this.Preview.QueryBoolAttribute(VideoPreview.Attribute.kStopped);
+                return this.Preview.QueryBoolAttribute(VideoPreview.Attribute.Stopped);
             }
         }
         public bool IsPaused
@@ -230,7 +230,7 @@ namespace MovieStudio
                 {
                     return false;
                 }
-                return this.Preview.QueryBoolAttribute(VideoPreview.Attribute.kPaused);
+                return this.Preview.QueryBoolAttribute(VideoPreview.Attribute.Paused);
             }
         }
         public bool IsPlaying
@@ -241,7 +241,7 @@ namespace MovieStudio
                 {
                     return false;
                 }
-                return this.Preview.QueryBoolAttribute(VideoPreview.Attribute.kPlaying);
+                return this.Preview.QueryBoolAttribute(VideoPreview.Attribute.Playing);
             }
         }
 

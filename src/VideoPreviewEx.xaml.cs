@@ -1,3 +1,4 @@
+using Peru;
 namespace MovieStudio
 {
     using Common.Logging.Classes;
@@ -11,7 +12,6 @@ namespace MovieStudio
     using MovieStudio.Interop.StillPreview;
     using MovieStudio.Interop.Video;
     using MovieStudio.Interop.VideoPreview;
-    using Peru;
     using System;
     using System.Collections.Generic;
     using System.Linq;

@@ -2,10 +2,9 @@ using System;
 using MovieStudio.Adav.classes;
 using MovieStudio.Classes;
 using MovieStudio.Controls;
-using MovieStudio.Controls.WizardTitle;
 using MovieStudio.Dialogs;
 using MovieStudio.Output.Classes;
-using DorbeLix.Interop;
+using Ash_Lang2.Interop;
 
 namespace MovieStudio.Adav
 {
@@ -15,11 +14,11 @@ namespace MovieStudio.Adav
     public partial class DriveSelectionPage : BaseWizardPage, Common.IWizardPage
     {
         BurningData m_data;
-        WizardTitleData m_wizardTitleData;
+        WizardTitle.WizardTitleData m_wizardTitleData;
         OutputPageData m_outputPageData;
         System.Windows.Threading.DispatcherTimer m_updateDrivesTimer;
 
-        public DriveSelectionPage(OutputPageData outputPageData, BurningData data, WizardTitleData wizardTitleData)
+        public DriveSelectionPage(OutputPageData outputPageData, BurningData data, WizardTitle.WizardTitleData wizardTitleData)
             : base(wizardTitleData)
         {
             InitializeComponent();
@@ -52,7 +51,7 @@ namespace MovieStudio.Adav
                     {
                         // Only the DVD base subtype is checked against the DVD list; every other
                         // format uses the Blu-ray list.
-                        bool bIsDVD = m_outputPageData.SelectedMediaFormat.MediaFormatSubType == Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.DVDBase;
+                        bool bIsDVD = m_outputPageData.SelectedMediaFormat.MediaFormatSubType == Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.DVD;
 
                         // Any exception from the check counts as no usable disc.
                         try
@@ -164,7 +163,7 @@ namespace MovieStudio.Adav
         {
             get
             {
-                return DorbeLix.Interop.Lang._("MovieStudio.DriveSelectionPage.Title", "Select disc drive");
+                return Ash_Lang2.Interop.Lang._("MovieStudio.DriveSelectionPage.Title", "Select disc drive");
             }
         }
 
@@ -172,7 +171,7 @@ namespace MovieStudio.Adav
         {
             get
             {
-                return DorbeLix.Interop.Lang._("MovieStudio.DriveSelectionPage.Description", "Please select your disc writer and the writing speed for the project.");
+                return Ash_Lang2.Interop.Lang._("MovieStudio.DriveSelectionPage.Description", "Please select your disc writer and the writing speed for the project.");
             }
         }
 

@@ -184,7 +184,7 @@ namespace MovieStudio.Classes
             {
                 BitmapImage oIconImage = new BitmapImage();
                 oIconImage.BeginInit();
-                oIconImage.UriSource = new Uri(Pathes.NativePathToUri(sTmpIconPath).ToString());
+                oIconImage.UriSource = new System.Uri(Pathes.NativePathToUri(sTmpIconPath).ToString());
                 oIconImage.EndInit();
 
                 // Freezing makes the bitmap read-only, which lets WPF share it without change

@@ -3,7 +3,6 @@ using MovieStudio.Classes.AccordionItems;
 using Peru;
 using Common.Logging.Interfaces;
 using Common.Logging.Classes;
-using Peru.Utils;
 using System.Windows.Media.Imaging;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.IO;

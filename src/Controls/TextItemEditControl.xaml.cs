@@ -116,7 +116,7 @@ namespace MovieStudio.Controls
                 }
                 else
                 {
-                    return TextItemData.FontEffect.None;
+                    return TextItemData.FontEffect.none;
                 }
             }
             set

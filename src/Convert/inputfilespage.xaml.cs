@@ -14,7 +14,6 @@ using MovieStudio.Classes.AccordionItems;
 using System.Linq;
 using System.Windows.Threading;
 using MovieStudio.Dialogs;
-using JalmeLor.Interop;
 using Common.Logging.Interfaces;
 using Common.Logging.Classes;    
 
@@ -136,8 +135,8 @@ namespace MovieStudio.Convert
         public override bool CanLeavePage(bool nextPage)
         {
             if (nextPage && (m_data.Files.Count == 0)) {           
-                string sCaption = DorbeLix.Interop.Lang._("MovieStudio.Convert.InputFilesPage.NoFileAdded.Caption", "No files added");
-                string sText = DorbeLix.Interop.Lang._("MovieStudio.Convert.InputFilesPage.NoFileAdded.Message", "Please add at least one supported file.");
+                string sCaption = Ash_Lang2.Interop.Lang._("MovieStudio.Convert.InputFilesPage.NoFileAdded.Caption", "No files added");
+                string sText = Ash_Lang2.Interop.Lang._("MovieStudio.Convert.InputFilesPage.NoFileAdded.Message", "Please add at least one supported file.");
                 MessageDialog.Show(sText, sCaption,MessageBoxButton.OK,MessageBoxImage.Asterisk);
                 return false;
             }
@@ -173,15 +172,15 @@ namespace MovieStudio.Convert
 
                 // Every file failed, so there is nothing to continue with.
                 if (iErrorCount >= m_data.Files.Count) {
-                    string sCaption = DorbeLix.Interop.Lang._("MovieStudio.Convert.InputFilesPage.NoValidFileAdded.Caption", "No valid files added");
-                    string sText = DorbeLix.Interop.Lang._("MovieStudio.Convert.InputFilesPage.NoValidFileAdded.Message", "None of the selected files is supported. Please add at least one supported file");
+                    string sCaption = Ash_Lang2.Interop.Lang._("MovieStudio.Convert.InputFilesPage.NoValidFileAdded.Caption", "No valid files added");
+                    string sText = Ash_Lang2.Interop.Lang._("MovieStudio.Convert.InputFilesPage.NoValidFileAdded.Message", "None of the selected files is supported. Please add at least one supported file");
                     MessageDialog.Show(sText, sCaption, MessageBoxButton.OK, MessageBoxImage.Asterisk);
                     return false;
                 }
 
                 if (iErrorCount > 0) {
-                    string sCaption = DorbeLix.Interop.Lang._("MovieStudio.Convert.InputFilesPage.InvalidFileAdded.Caption", "Some invalid files");
-                    string sText = DorbeLix.Interop.Lang._("MovieStudio.Convert.InputFilesPage.InvalidFileAdded.Message", "Some of the selected files are not supported. Continue with the supported files?");
+                    string sCaption = Ash_Lang2.Interop.Lang._("MovieStudio.Convert.InputFilesPage.InvalidFileAdded.Caption", "Some invalid files");
+                    string sText = Ash_Lang2.Interop.Lang._("MovieStudio.Convert.InputFilesPage.InvalidFileAdded.Message", "Some of the selected files are not supported. Continue with the supported files?");
                     MessageBoxResult result = MessageDialog.Show(sText, sCaption, MessageBoxButton.YesNo, MessageBoxImage.Question);
                     if (result == MessageBoxResult.No)
                         return false;
@@ -304,13 +303,13 @@ namespace MovieStudio.Convert
             }
 
             if (bAddedNotSupportedFile) {
-                string sCaption = DorbeLix.Interop.Lang._("MovieStudio.Panelmessage.InvalidItems.Caption", "Item not supported");
-                string sText = DorbeLix.Interop.Lang._("MovieStudio.Panelmessage.InvalidItems.Message", "One of the selected items is not supported.");
+                string sCaption = Ash_Lang2.Interop.Lang._("MovieStudio.Panelmessage.InvalidItems.Caption", "Item not supported");
+                string sText = Ash_Lang2.Interop.Lang._("MovieStudio.Panelmessage.InvalidItems.Message", "One of the selected items is not supported.");
                 MessageDialog.Show(sText, sCaption,MessageBoxButton.OK,MessageBoxImage.Asterisk);
             }
             if (bAddedSameFile) {
-                string sCaption = DorbeLix.Interop.Lang._("MovieStudio.Panelmessage.DuplicatedItems.Caption", "Item already added");
-                string sText = DorbeLix.Interop.Lang._("MovieStudio.Panelmessage.DuplicatedItems.Message", "One of the selected items was already added to your collection.");
+                string sCaption = Ash_Lang2.Interop.Lang._("MovieStudio.Panelmessage.DuplicatedItems.Caption", "Item already added");
+                string sText = Ash_Lang2.Interop.Lang._("MovieStudio.Panelmessage.DuplicatedItems.Message", "One of the selected items was already added to your collection.");
                 MessageDialog.Show(sText, sCaption, MessageBoxButton.OK, MessageBoxImage.Asterisk);
             }
         }
@@ -371,13 +370,13 @@ namespace MovieStudio.Convert
         public override String WizardTitle
         {
             get {
-                return DorbeLix.Interop.Lang._("MovieStudio.InputFilesPage.Title", "Select input files");
+                return Ash_Lang2.Interop.Lang._("MovieStudio.InputFilesPage.Title", "Select input files");
             }
         }
 
         public override String WizardDescription {
             get {
-                return DorbeLix.Interop.Lang._("MovieStudio.InputFilesPage.Description", "Please select your input files.");
+                return Ash_Lang2.Interop.Lang._("MovieStudio.InputFilesPage.Description", "Please select your input files.");
             }
         }
 

@@ -8,7 +8,7 @@ using Peru;
 using MovieStudio.Classes;
 using MovieStudio.Controls;
 using MovieStudio.Interop.ItemData;
-using DorbeLix.Interop;
+using Ash_Lang2.Interop;
 using MovieStudio.Adav;
 using MovieStudio.Adav.classes;
 using MovieStudio.Convert;

@@ -13,7 +13,6 @@ using System.ComponentModel;
 
 using MovieStudio.Classes.AccordionItems;
 using MovieStudio.Classes.AccordionListbox;
-using MovieStudio.Controls.WizardTitle;
 using MovieStudio.Convert.Classes;
 using MovieStudio.CreateMovie.Classes;
 using MovieStudio.Interop.EffectXml;
@@ -64,7 +63,7 @@ namespace MovieStudio.CreateMovie
 
         #endregion
 
-        public SelectThemePage(Common.Wizard.Interfaces.IWizard wizard, ConverterPageData converterPageData, ThemePageData themePageData, OutputPageData data, WizardTitleData wizardTitleData)
+        public SelectThemePage(Common.Wizard.Interfaces.IWizard wizard, ConverterPageData converterPageData, ThemePageData themePageData, OutputPageData data, MovieStudio.Controls.WizardTitle.WizardTitleData wizardTitleData)
             : base(wizardTitleData)
         {
             InitializeComponent();
@@ -104,7 +103,7 @@ namespace MovieStudio.CreateMovie
             IDirParser parser = new MovieStudio.Classes.AccordionItems.ThemesDirParser();
             
             m_ThemesMainItemsListBox = new MainThemeItemFileListbox(ThemesMainListbox, null, parser, 
-                new MovieStudio.Interop.Filetypes[] { MovieStudio.Interop.Filetypes.TYPE_THEME }, 
+                new MovieStudio.Interop.Filetypes[] { MovieStudio.Interop.Filetypes.THEME }, 
                 GlobalDefines.PREVIEWITEMTYPE_MAINTHEME);
             m_ThemesMainItemsListBox.SetCurrentFolderUri(MainWindow.Instance.GetThemesBaseFolder());
             m_ThemesMainItemsListBox.OnItemSelected += new MainThemeItemFileListbox.ItemSelectedHandler(m_ThemesMainItemsListBox_OnItemSelected);
@@ -224,7 +223,7 @@ namespace MovieStudio.CreateMovie
                             else
                                 lstSubtitleItems.Add(item);
                             break;
-                        case ThemeItem.ThemeTypeEnum.PICTUREVIDEO:
+                        case ThemeItem.ThemeTypeEnum.SUBTITLE:
                             lstPictureVideoItems.Add(item);
                             break;
                         case ThemeItem.ThemeTypeEnum.MUSIC:
@@ -297,7 +296,7 @@ namespace MovieStudio.CreateMovie
                 try
                 {
                     // The picture or video decision is a guess based on the URI.
-                    if (MainWindow.Instance.GuessCanHandleFile(currentItem.Uri, MovieStudio.Interop.Filetypes.TYPE_PICTURE))
+                    if (MainWindow.Instance.GuessCanHandleFile(currentItem.Uri, MovieStudio.Interop.Filetypes.Image))
                     {
                         PictureItem item = new PictureItem(currentItem.Uri, currentItem.Duration);
                         newOutputItems.Add(item.Data);
@@ -493,7 +492,7 @@ namespace MovieStudio.CreateMovie
                     return;
 
                 MovieStudio.Interop.ItemData.ItemData pictureData = null;
-                if (MainWindow.Instance.GuessCanHandleFile(video.Uri, MovieStudio.Interop.Filetypes.TYPE_PICTURE))
+                if (MainWindow.Instance.GuessCanHandleFile(video.Uri, MovieStudio.Interop.Filetypes.Image))
                 {
                     var data = new MovieStudio.Interop.ItemData.PictureItemData();
                     data.URI = video.Uri;
@@ -530,7 +529,7 @@ namespace MovieStudio.CreateMovie
                             else
                                 subBackgroundItems.Add(xitem);
                             break;
-                        case MovieStudio.Interop.ThemeXml.ThemeItem.ThemeTypeEnum.PICTUREVIDEO:
+                        case MovieStudio.Interop.ThemeXml.ThemeItem.ThemeTypeEnum.SUBTITLE:
                             subtitleItems.Add(xitem);
                             break;
                         case MovieStudio.Interop.ThemeXml.ThemeItem.ThemeTypeEnum.MUSIC:

@@ -10,7 +10,6 @@ using MovieStudio.Output;
 using MovieStudio.Adav.classes;
 using MovieStudio.Interop;
 using MovieStudio.Interop.ItemData;
-using MovieStudio.Dll;
 using MovieStudio.Interfaces;
 using MovieStudio.Adav;
 using MovieStudio.CutCommercial.Classes;
@@ -68,7 +67,7 @@ namespace MovieStudio.CutCommercial
 
             // initialize wizard
             WizardTitle wizardTitle = new WizardTitle();
-            wizardTitle.Data.Image = utils.getImageSourceFromResourceFile("/Resources/icon_cutcommercials.png");
+            wizardTitle.Data.Image = MovieStudio.Classes.utils.getImageSourceFromResourceFile("/Resources/icon_cutcommercials.png");
 
             // create page instances
             SelectInputFilePage selectFilePage =
@@ -211,7 +210,7 @@ namespace MovieStudio.CutCommercial
         {
             m_outputPageData.ItemDatas = aItemDatas;
 
-            var data = valueStore.OpenSubStore("data", ValueStore.Access.READ_ONLY);
+            var data = valueStore.OpenSubStore("data", ValueStore.Access.Read);
 
             // initialize job data
             m_data.VideoStartTime = data.LoadDouble("VideoStartTime");
@@ -222,7 +221,7 @@ namespace MovieStudio.CutCommercial
             m_data.SourceDuration = data.LoadDouble("SourceDuration");
 
             // Cutting items
-            var cutsStore = data.OpenSubStore("cuttings", ValueStore.Access.READ_ONLY);
+            var cutsStore = data.OpenSubStore("cuttings", ValueStore.Access.Read);
 
             int nCuts = 0;
             m_data.Cuttings.Clear();
@@ -275,7 +274,7 @@ namespace MovieStudio.CutCommercial
             valueStore = ValueStore.CreateEmptyXmlValueStore();
             valueStore.StoreString(GlobalDefines.ProjectTypeKey, GlobalDefines.ProjectType_CutCommercials);
 
-            var dataStore = valueStore.OpenSubStore("data", ValueStore.Access.READ_WRITE);
+            var dataStore = valueStore.OpenSubStore("data", ValueStore.Access.Write);
 
             // save job data
             dataStore.StoreDouble("VideoStartTime", m_data.VideoStartTime);
@@ -284,7 +283,7 @@ namespace MovieStudio.CutCommercial
             dataStore.StoreDouble("SourceDuration", m_data.SourceDuration);
 
             // Cutting items
-            var cutsStore = dataStore.OpenSubStore("cuttings", ValueStore.Access.READ_WRITE);
+            var cutsStore = dataStore.OpenSubStore("cuttings", ValueStore.Access.Write);
 
             // Written as start_0/end_0, start_1/end_1 and so on, which is the numbering
             // LoadProject reads back. Negative times would end the loading early.

@@ -7,7 +7,6 @@ using System.Windows.Input;
 
 using MovieStudio.Classes;
 using MovieStudio.Controls;
-using MovieStudio.Dll;
 using MovieStudio.Dialogs;
 using MovieStudio.Adav.classes;
 using MovieStudio.Output;
@@ -143,7 +142,7 @@ namespace MovieStudio.CutCommercial
             m_FileListBox = new DragDropFileListbox(
                 filelistbox,
                 new SimpleDirParser(),
-                new Filetypes[] { Filetypes.VIDEO },
+                new Filetypes[] { Filetypes.Video },
                 GlobalDefines.PREVIEWITEMTYPE_VIDEO,
                 GlobalDefines.REG_LASTFOLDER_VIDEOITEMTREEVIEW_CUTCOMMERCIALS);
 
@@ -308,7 +307,7 @@ namespace MovieStudio.CutCommercial
                 {
                     var videoUri = Pathes.NativePathToUri(dropfiles[0]);
 
-                    if (MainWindow.Instance.GuessCanHandleFile(videoUri, new Filetypes[] { Filetypes.VIDEO }))
+                    if (MainWindow.Instance.GuessCanHandleFile(videoUri, new Filetypes[] { Filetypes.Video }))
                         return true;
                 }
             }
@@ -323,7 +322,7 @@ namespace MovieStudio.CutCommercial
         {
             try
             {
-                var startFolder = Peru.System.GetUserFilesFolder(Peru.System.UserFilesFolderTypes.VIDEO_FILES);
+                var startFolder = Peru.System.GetUserFilesFolder(Peru.System.UserFilesFolderTypes.USER_MYVIDEOFOLDER);
 
                 if (!string.IsNullOrWhiteSpace(sLastFolder))
                 {

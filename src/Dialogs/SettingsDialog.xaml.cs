@@ -1,3 +1,4 @@
+using Peru;
 namespace MovieStudio.Dialogs
 {
     using Ash_Lang2.Interop;
@@ -5,7 +6,6 @@ namespace MovieStudio.Dialogs
     using MovieStudio.Classes;
     using MovieStudio.Controls;
     using MovieStudio.Interop;
-    using Peru;
     using System;
     using System.ComponentModel;
     using System.Windows;

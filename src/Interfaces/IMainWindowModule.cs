@@ -1,4 +1,3 @@
-using JalmeLor.Interop;
 using MovieStudio.Classes;
 using MovieStudio.Interop.ItemData;
 using Peru;

@@ -1,12 +1,13 @@
 namespace MovieStudio.Output
 {
     using Ash_Inet;
-    using Ash_Inet.Ash_Inet2;
+    using static Ash_Inet.Ash_Inet2;
     using Features = Codeman.Features;
     using Common;
     using MovieStudio.Classes;
     using MovieStudio.Controls;
     using MovieStudio.Interop.Profile;
+    using MovieStudio.Output.Classes;
     using Peru;
     using System;
     using System.Diagnostics;

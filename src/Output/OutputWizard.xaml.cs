@@ -6,7 +6,6 @@ using Common.Wizard;
 using Common.Wizard.Delegates;
 using MovieStudio.Classes;
 using MovieStudio.Controls;
-using MovieStudio.Interop.AudioEngine;
 using MovieStudio.Interop.ItemData;
 using MovieStudio.Output.Classes;
 

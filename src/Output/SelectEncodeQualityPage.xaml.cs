@@ -3,7 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
-using DorbeLix.Interop;
+using Ash_Lang2.Interop;
 using Common;
 using MovieStudio.Classes;
 using MovieStudio.Controls;

@@ -3,7 +3,6 @@ using System.ComponentModel;
 using Ash_Lang2.Interop;
 using MovieStudio.Classes;
 using MovieStudio.Controls;
-using MovieStudio.Controls.WizardTitle;
 using MovieStudio.Dialogs;
 using MovieStudio.Interop.Profile;
 using MovieStudio.Output.Classes;
@@ -21,7 +20,7 @@ namespace MovieStudio.Output
 
         private WizardNavigationControl m_wizardNavigationControl;
 
-        public SelectMediaFormatPage(OutputPageData data, WizardTitleData wizardTitleData, WizardNavigationControl wizardNavigationControl) : base(wizardTitleData)
+        public SelectMediaFormatPage(OutputPageData data, WizardTitle.WizardTitleData wizardTitleData, WizardNavigationControl wizardNavigationControl) : base(wizardTitleData)
         {
             InitializeComponent();
             DataContext = data;
@@ -93,7 +92,7 @@ namespace MovieStudio.Output
             get
             {
                 // show drive selection page only if disc is selected
-                if (m_data.SelectedMediaFormat != null && m_data.SelectedMediaFormat.MediaFormatSubType == MediaFormat.MediaFormatSubTypeEnum.ftMovieSubTypeDisc)
+                if (m_data.SelectedMediaFormat != null && m_data.SelectedMediaFormat.MediaFormatSubType == MediaFormat.MediaFormatSubTypeEnum.DVD)
                 {
                     // Disc formats go to drive selection; any other format, or none, goes to the
                     // profile page.

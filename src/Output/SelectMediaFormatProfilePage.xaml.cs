@@ -5,10 +5,9 @@ using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using MovieStudio.Interop.Profile;
 using MovieStudio.Output.Classes;
-using DorbeLix.Interop;
+using Ash_Lang2.Interop;
 using MovieStudio.Classes;
 using MovieStudio.Controls;
-using MovieStudio.Controls.Converters;
 using MovieStudio.Dialogs;
 using Common;
 namespace MovieStudio.Output
@@ -80,7 +79,7 @@ namespace MovieStudio.Output
             {
                 // A BD media format skips the quality page and goes straight to drive selection;
                 // any other format, or none, goes to quality selection.
-                if ((this.m_data.SelectedMediaFormat != null) && (this.m_data.SelectedMediaFormat.MediaFormatSubType == Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.BD))
+                if ((this.m_data.SelectedMediaFormat != null) && (this.m_data.SelectedMediaFormat.MediaFormatSubType == Interop.Profile.MediaFormat.MediaFormatSubTypeEnum.Bluray))
                 {
                     return this.DriveSelectionPage;
                 }

@@ -62,7 +62,7 @@ namespace MovieStudio.Output
 		{
 			// Falls back to the user's Videos folder when no stored folder exists, the stored URI
 			// is not a file URI, or the folder is gone.
-			global::Peru.Uri lastFolderUri = global::Peru.System.GetUserFilesFolder(global::Peru.System.UserFilesFolderTypes.ufft_Videos);
+			global::Peru.Uri lastFolderUri = global::Peru.System.GetUserFilesFolder(global::Peru.System.UserFilesFolderTypes.USER_MYVIDEOFOLDER);
 			string sUri = MainWindow.Instance.LoadString(GlobalDefines.REG_LASTFOLDER_OUTPUTTREEVIEW, "");
 			if (!string.IsNullOrWhiteSpace(sUri))
 			{
@@ -248,7 +248,7 @@ namespace MovieStudio.Output
 		/// <summary>
 		/// Titel im Button
 		/// </summary>
-		[Common.Wizard.PageButtonCaptionOverride(Common.Wizard.PageButtonCaptionOverride.PageButtonTypeEnum.PageButton_Next)]
+		[Common.Wizard.PageButtonCaptionOverride(Common.Wizard.PageButtonCaptionOverride.PageButtonTypeEnum.NextButton)]
 		public string NextButtonOverrideText
 		{
 			get

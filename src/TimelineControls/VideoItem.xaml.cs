@@ -99,7 +99,7 @@ namespace MovieStudio.TimelineControls
          */
         private void VideoItem_Loaded(object sender, RoutedEventArgs e)
         {
-            m_emptyItemImageSource = utils.getImageSourceFromResourceFile("/Resources/folder_empty.png", false);
+            m_emptyItemImageSource = MovieStudio.Classes.utils.getImageSourceFromResourceFile("/Resources/folder_empty.png", false);
         }
 
         /**
@@ -222,7 +222,7 @@ namespace MovieStudio.TimelineControls
                         imageGrid.ColumnDefinitions.Add(defin);
 
                         AnimatedImage img = new AnimatedImage();
-                        img.OpacityMask = new ImageBrush(utils.getImageSourceFromResourceFile("/Resources/videoopacitymask.png", false));
+                        img.OpacityMask = new ImageBrush(MovieStudio.Classes.utils.getImageSourceFromResourceFile("/Resources/videoopacitymask.png", false));
                         DropShadowEffect dropShadowEffect = new DropShadowEffect();
                         dropShadowEffect.Opacity = 0.60;
                         dropShadowEffect.ShadowDepth = 3;

@@ -13,7 +13,6 @@ using System.Windows.Threading;
 using MovieStudio.Classes;
 using MovieStudio.Interop.ItemData;
 using MovieStudio.TimelinePanel.InnerItems;
-using MovieStudio.TimelinePanel.Items;
 
 namespace MovieStudio.TimelinePanel
 {

@@ -47,7 +47,7 @@ namespace MovieStudio.TimelinePanel
             }
 
             // Each of the four handled commands maps to exactly one icon file.
-            m_ImageObject = utils.getImageSourceFromResourceFile("/Resources/" + sTmp, false);
+            m_ImageObject = Classes.utils.getImageSourceFromResourceFile("/Resources/" + sTmp, false);
 
             this.Width = this.m_ImageObject.Width;
             this.Height = this.m_ImageObject.Height;

@@ -184,7 +184,7 @@ namespace MovieStudio.TimelinePanel
             ThemeBackgroundItem pItem = DisplayElement as ThemeBackgroundItem;
             if (pItem == null)
             {
-                return ThemeItem.ThemePositionEnum.full;
+                return ThemeItem.ThemePositionEnum.themepos_default;
             }
             return pItem.GetPreferredInsertPosition();
         }

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using Ash_Inet2.Interop;
 using Ash_Lang2;
 using Ash_Lang2.Interop;
 using Common.Logging.Classes;
@@ -152,14 +151,14 @@ namespace MovieStudio.TimelinePanel
 
                         // Converts the pixel position back to time, including the scroll offset.
                         double time = (x + m_fOffset) / m_fScale;
-                        String sText = utils.FormatTimeString(time);
+                        String sText = Classes.utils.FormatTimeString(time);
 
                         // Dark text is drawn one pixel left and up first, then bright text over
                         // it, giving a shadow.
-                        FormattedText ftext = utils.createTextObject(sText, currentLangId, 8, darkPen.Brush);
+                        FormattedText ftext = Classes.utils.createTextObject(sText, currentLangId, 8, darkPen.Brush);
                         dc.DrawText(ftext, new Point(x - ftext.Width / 2 - 1, h2 - ftext.Height - 3 - 1));
 
-                        FormattedText ftext2 = utils.createTextObject(sText, currentLangId, 8, renderPen.Brush);
+                        FormattedText ftext2 = Classes.utils.createTextObject(sText, currentLangId, 8, renderPen.Brush);
                         dc.DrawText(ftext2, new Point(x - ftext.Width / 2 - 0, h2 - ftext.Height - 3 - 0));
                     }
                     else

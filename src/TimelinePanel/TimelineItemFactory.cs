@@ -109,7 +109,7 @@ namespace MovieStudio.TimelinePanel
         {
             try
             {
-                if (MainWindow.Instance.GuessCanHandleFile(uri, new MovieStudio.Interop.Filetypes[] { MovieStudio.Interop.Filetypes.ft_Video }))
+                if (MainWindow.Instance.GuessCanHandleFile(uri, new MovieStudio.Interop.Filetypes[] { MovieStudio.Interop.Filetypes.Video }))
                 {
                     // The source is disposed when the block ends, so its duration is read and
                     // handed to the item while it is still open.
@@ -124,7 +124,7 @@ namespace MovieStudio.TimelinePanel
                     }
                 }
                 
-                if (MainWindow.Instance.GuessCanHandleFile(uri, new MovieStudio.Interop.Filetypes[] { MovieStudio.Interop.Filetypes.ft_Audio }))
+                if (MainWindow.Instance.GuessCanHandleFile(uri, new MovieStudio.Interop.Filetypes[] { MovieStudio.Interop.Filetypes.Audio }))
                 {
                     using (MovieStudio.Interop.Audio.AudioSource audioSource = new MovieStudio.Interop.Audio.AudioSource(uri))
                     {
@@ -134,7 +134,7 @@ namespace MovieStudio.TimelinePanel
                     }
                 }
 
-                if (MainWindow.Instance.GuessCanHandleFile(uri, new MovieStudio.Interop.Filetypes[] { MovieStudio.Interop.Filetypes.ft_Picture }))
+                if (MainWindow.Instance.GuessCanHandleFile(uri, new MovieStudio.Interop.Filetypes[] { MovieStudio.Interop.Filetypes.Image }))
                 {
                     // Pictures have no length of their own and get the default picture length.
                     PictureItem pi = new PictureItem(uri, MovieStudio.Classes.GlobalDefines.DefaultPictureItemLength);
@@ -214,21 +214,21 @@ namespace MovieStudio.TimelinePanel
                     // below, ending in the exception.
                     switch (tii.Item.ThemeType)
                     {
-                        case Interop.ThemeXml.ThemeItem.ThemeTypeEnum.TICategoryBackground:
+                        case Interop.ThemeXml.ThemeItem.ThemeTypeEnum.BACKGROUND:
                             ThemeBackgroundItem bgi = new ThemeBackgroundItem(tii.Item);
                             if (System.Windows.Application.Current == null)
                                 return null;
                             TimelineBaseItem res = new TimelineBaseItem(bgi, bgi.Data);
                             log.Info("transferred item is themebackgrounditem.");
                             return res;
-                        case Interop.ThemeXml.ThemeItem.ThemeTypeEnum.TICategoryMusic:
+                        case Interop.ThemeXml.ThemeItem.ThemeTypeEnum.MUSIC:
                             ThemeMusicItem smi = new ThemeMusicItem(tii.Item);
                             if (System.Windows.Application.Current == null)
                                 return null;
                             TimelineBaseItem res2 = new TimelineBaseItem(smi, smi.Data);
                             log.Info("transferred item is thememusicitem.");
                             return res2;
-                        case Interop.ThemeXml.ThemeItem.ThemeTypeEnum.TICategorySubtitle:
+                        case Interop.ThemeXml.ThemeItem.ThemeTypeEnum.SUBTITLE:
                             ThemeSubtitleItem ssi = new ThemeSubtitleItem(tii.Item);
                             if (System.Windows.Application.Current == null)
                                 return null;

@@ -1,3 +1,4 @@
+using Peru;
 using System;
 using System.Windows;
 using System.Windows.Media.Imaging;
@@ -9,7 +10,6 @@ namespace MovieStudio.Classes.AccordionItems
 {
     using System.ComponentModel;
     using System.Windows.Threading;
-    using Peru;
     #region class AudioPreviewItem
     /// <summary>
     /// Audio list item whose duration is filled in by a worker queued on ItemPreviewResolver. A

@@ -6,7 +6,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Input;
 using System.Windows.Media;
 using MovieStudio.Classes.AccordionListbox;
-using Peru.Utils;
 using MovieStudio.Interop;
 using MovieStudio.Classes.TransferItems;
 using Common.Logging.Interfaces;

@@ -8,8 +8,6 @@ using MovieStudio.Interop.EffectXml;
 using MovieStudio.Interop;
 using MovieStudio.Dialogs;
 using MovieStudio.Interop.ItemData;
-using MovieStudio.Interop.GeneratePreview;
-using MovieStudio.Interop.TimelineXml;
 using MovieStudio.Controls;
 
 namespace MovieStudio.Classes.AccordionItems

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using Common.Logging.Interfaces;
 using MovieStudio.Classes;
 using MovieStudio.Classes.AccordionListbox;
-using MovieStudio.Classes.TimelineControl;
 using MovieStudio.Classes.TransferItems;
 using MovieStudio.Interop;
 using MovieStudio.Interop.EffectXml;

@@ -1,5 +1,4 @@
 using MovieStudio.Interop.EffectXml;
-using MovieStudio.Interop.MaskCollection;
 using Peru;
 using System.ComponentModel;
 

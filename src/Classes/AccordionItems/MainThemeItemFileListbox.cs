@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using MovieStudio.Classes.AccordionListbox;
-using MovieStudio.Classes.DragDrop;
 using MovieStudio.Interop.ThemeXml;
 using MovieStudio.Interop;
 using Common.Logging.Interfaces;

@@ -7,7 +7,6 @@ using MovieStudio.Interop;
 using MovieStudio.Interop.ItemData;
 using Peru;
 using MovieStudio.Interop.Video;
-using FreeImageAPI;
 using System.Windows;
 using MovieStudio.Classes;
 using Common.Logging.Interfaces;

@@ -1,12 +1,10 @@
 using System;
 using Peru;
-using MovieStudio.Interop.GeneratePreview;
 using System.Windows.Media.Imaging;
 using System.Windows.Media;
 using Common.Logging.Interfaces;
 using Common.Logging.Classes;
 using System.Drawing;
-using Recognizer;
 
 namespace MovieStudio.Classes.AccordionItems
 {

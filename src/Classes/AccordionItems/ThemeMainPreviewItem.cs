@@ -4,8 +4,6 @@ using System.Windows.Media;
 using MovieStudio.Classes;
 using MovieStudio.Interop.ThemeXml;
 using Peru;
-using Peru.Things;
-using MovieStudio.Interop.Moviestudio;
 
 namespace MovieStudio.Classes.AccordionItems
 {

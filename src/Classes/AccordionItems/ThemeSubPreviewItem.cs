@@ -46,7 +46,7 @@ namespace MovieStudio.Classes.AccordionItems
         /// </summary>
         public Boolean IsMusicItem
         {
-            get { return m_ThemeItem.ThemeType == ThemeItem.ThemeTypeEnum.ThemeItemTypeMusic; }
+            get { return m_ThemeItem.ThemeType == ThemeItem.ThemeTypeEnum.MUSIC; }
         }
         /// <summary>
         /// returns the PreviewGraphic
@@ -60,7 +60,7 @@ namespace MovieStudio.Classes.AccordionItems
                 // Non-music items look for a preview file named after the URI fragment with ".png"
                 // appended, in the item's parent folder. Music items always get the built-in music
                 // folder icon.
-                if (m_ThemeItem.ThemeType != ThemeItem.ThemeTypeEnum.ThemeItemTypeMusic)
+                if (m_ThemeItem.ThemeType != ThemeItem.ThemeTypeEnum.MUSIC)
                 {
                     string sFilename = m_ThemeItem.ThemeItemURI.Fragment;
                     Peru.Uri uri = new Peru.Uri(m_ThemeItem.ThemeItemURI.ParentFolderURI, new Peru.Uri(sFilename + ".png"));
@@ -69,12 +69,12 @@ namespace MovieStudio.Classes.AccordionItems
                     {
                         // The image is loaded again on every read of this property; nothing is
                         // cached here.
-                        return MovieStudio.utils.LoadImageWithFreeImage(uri);
+                        return MovieStudio.Classes.utils.LoadImageWithFreeImage(uri);
                     }
                 }
                 else
                 {
-                    return MovieStudio.utils.getImageSourceFromResourceFile("/Resources/folder_music.png", false);
+                    return MovieStudio.Classes.utils.getImageSourceFromResourceFile("/Resources/folder_music.png", false);
                 }
 
                 // no preview found (png nonexistent)

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Windows.Controls;
 using MovieStudio.TimelinePanel;
 using MovieStudio.Interop.ItemData;
-using MovieStudio.Classes.Utilities.ItemData;
 
 namespace MovieStudio.Classes.TimelineBridges
 {

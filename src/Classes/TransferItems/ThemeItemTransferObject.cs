@@ -13,7 +13,7 @@ namespace MovieStudio.Classes.TransferItems
             // Intro themes get filter value 1; every other theme type gets 2, like audio items.
             switch(m_ThemeItem.ThemeType)
             {
-                case ThemeItem.ThemeTypeEnum.Intro:
+                case ThemeItem.ThemeTypeEnum.BACKGROUND:
                     m_nFilterValue = 1;
                     break;
                 default:

@@ -1,8 +1,7 @@
 using System;
 using System.Linq;
 using System.Windows.Data;
-using FreeImageAPI;
-using VideoDataViewStyle;
+using static MovieStudio.Classes.VideoDataViewStyle;
 
 namespace MovieStudio.Classes.Valueconverter
 {

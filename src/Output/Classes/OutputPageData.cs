@@ -9,7 +9,6 @@ using Ash_Lang2.Interop;
 using Common;
 using Common.Logging.Classes;
 using Common.Logging.Interfaces;
-using Common.Other;
 using MovieStudio.Interop.ItemData;
 using MovieStudio.Interop.Profile;
 using MovieStudio.Interop.Video;

@@ -1,5 +1,3 @@
-using MovieStudio.ClientData.Actions;
-
 namespace MovieStudio.TimelinePanel.InnerItems
 {
     public interface ICursorPositionProvider

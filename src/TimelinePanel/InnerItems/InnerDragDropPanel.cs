@@ -897,8 +897,8 @@ namespace MovieStudio.TimelinePanel.InnerItems
 			if ((item1 == null) || (item2 == null))
 				return false;
 			
-			bool b1 = utils.IsReferenceItem(item1.Data);
-			bool b2 = utils.IsReferenceItem(item2.Data);
+			bool b1 = Classes.utils.IsReferenceItem(item1.Data);
+			bool b2 = Classes.utils.IsReferenceItem(item2.Data);
 			return (b1 == b2);
 		}
 
@@ -909,7 +909,7 @@ namespace MovieStudio.TimelinePanel.InnerItems
 
       foreach (var item in Items)
       {
-        if (utils.IsReferenceItem(refitem.Data) == utils.IsReferenceItem(item.Data))
+        if (Classes.utils.IsReferenceItem(refitem.Data) == Classes.utils.IsReferenceItem(item.Data))
           return item;
       }
       return null;
@@ -1244,7 +1244,7 @@ namespace MovieStudio.TimelinePanel.InnerItems
           Peru.Uri uri = Peru.Pathes.NativePathToUri(s);
 					// Any one supported file is enough to accept the drag; unsupported files are
 					// reported on drop.
-					if (MainWindow.Instance.GuessCanHandleFile(uri,Filetypes.video_image_sequence, Filetypes.video_only, Filetypes.audio_and_video))
+					if (MainWindow.Instance.GuessCanHandleFile(uri,Filetypes.Video, Filetypes.Image, Filetypes.Audio))
 					{
 						return true;
 					}

@@ -5,8 +5,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
 using MovieStudio.Classes;
-using MovieStudio.GUI.UserControls;
-using MovieStudio.Classes.Actions;
 using MovieStudio.Interfaces;
 using MovieStudio.Interop.ItemData;
 
@@ -84,7 +82,7 @@ namespace MovieStudio.TimelinePanel.InnerItems
                 // checked yet.
                 for (int i = this.InternalChildren.Count - 1; i >= 0; i--)
                 {
-                    if (utils.IsReferenceItem(((TimelineBaseItem)this.InternalChildren[i]).Data))
+                    if (Classes.utils.IsReferenceItem(((TimelineBaseItem)this.InternalChildren[i]).Data))
                     {
                         var refInterface = ((TimelineBaseItem)this.InternalChildren[i]).Data as IReferenceItemData;
                         if (refInterface.ReferenceId == referenceId)
@@ -151,7 +149,7 @@ namespace MovieStudio.TimelinePanel.InnerItems
             List<ItemData> itemsToChange = new List<ItemData>();
             for (int i = this.InternalChildren.Count - 1; i >= 0; i--)
             {
-                if (utils.IsReferenceItem(((TimelineBaseItem)this.InternalChildren[i]).Data))
+                if (Classes.utils.IsReferenceItem(((TimelineBaseItem)this.InternalChildren[i]).Data))
                 {
                     var refInterface = ((TimelineBaseItem)this.InternalChildren[i]).Data as IReferenceItemData;
                     if (refInterface.ReferenceId == vid.UniqueId)
@@ -231,7 +229,7 @@ namespace MovieStudio.TimelinePanel.InnerItems
             List<ItemData> itemsToChange = new List<ItemData>();
             for (int i = this.InternalChildren.Count - 1; i >= 0; i--)
             {
-                if (utils.IsReferenceItem(((TimelineBaseItem)this.InternalChildren[i]).Data))
+                if (Classes.utils.IsReferenceItem(((TimelineBaseItem)this.InternalChildren[i]).Data))
                 {
                     var refInterface = ((TimelineBaseItem)this.InternalChildren[i]).Data as IReferenceItemData;
                     if (refInterface.ReferenceId == replaceItem.OldItem.UniqueId)
@@ -520,7 +518,7 @@ namespace MovieStudio.TimelinePanel.InnerItems
             foreach (TimelineBaseItem item in this.InternalChildren)
             {
                 ItemData data = item.Data;
-                if (!utils.IsReferenceItem(data))
+                if (!Classes.utils.IsReferenceItem(data))
                 {
                     Rect childRect = new Rect(data.StartTime,
                                               GlobalDefines.timeline_item_y_offset,

@@ -1,0 +1,309 @@
+// Stand-in for the program's native video decoder and encoder: it decodes no file and writes no video. A file opens as a blank clip in the stand-in's own fixed format (StandInClip: 10 s, 640x360, 25 fps, square pixels), not the file's real length or size, which the stand-in cannot read; Encode writes a plain text listing of what it was given.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Text;
+using System.Windows.Media;
+using System.Windows.Media.Imaging;
+
+namespace MovieStudio.Interop.Video
+{
+    /// <summary>
+    /// The format every source opens in: the stand-in reads no media, so a clip is this long and
+    /// its frames are blank pictures of this size. FrameRateNum/FrameRateDen is seconds per frame.
+    /// </summary>
+    internal static class StandInClip
+    {
+        public const double Duration = 10.0;
+        public const int Width = 640;
+        public const int Height = 360;
+        public const int FrameRateNum = 1;
+        public const int FrameRateDen = 25;
+        public const int ProgressPictureWidth = 320;
+        public const int ProgressPictureHeight = 180;
+        public const int ProgressSteps = 10;
+    }
+
+    /// <summary>
+    /// A media file opened for decoding. Open fails for a missing file; afterwards the source
+    /// yields blank frames of StandInClip's format from the current position to the end.
+    /// </summary>
+    public class VideoSource : IDisposable
+    {
+        private readonly Peru.Uri m_uri;
+        private long m_nFrame;
+
+        public VideoSource(Peru.Uri uri)
+        {
+            m_uri = uri;
+        }
+
+        public bool IsOpened { get; private set; }
+
+        public void Open()
+        {
+            string sPath = Peru.Pathes.UriToNativePath(m_uri);
+            if (!File.Exists(sPath))
+            {
+                throw new FileNotFoundException("cannot open video source", sPath);
+            }
+            m_nFrame = 0;
+            IsOpened = true;
+        }
+
+        public void Close()
+        {
+            IsOpened = false;
+        }
+
+        public void Dispose()
+        {
+            Close();
+        }
+
+        /// <summary>Seconds.</summary>
+        public double Duration
+        {
+            get { return StandInClip.Duration; }
+        }
+
+        public int Width
+        {
+            get { return StandInClip.Width; }
+        }
+
+        public int Height
+        {
+            get { return StandInClip.Height; }
+        }
+
+        public int FrameRateNum
+        {
+            get { return StandInClip.FrameRateNum; }
+        }
+
+        public int FrameRateDen
+        {
+            get { return StandInClip.FrameRateDen; }
+        }
+
+        public int PixelAspectNum
+        {
+            get { return 1; }
+        }
+
+        public int PixelAspectDen
+        {
+            get { return 1; }
+        }
+
+        /// <summary>Moves to the frame nearest to the time (seconds).</summary>
+        public void SkipToTime(double fSeconds)
+        {
+            m_nFrame = (long)Math.Round(fSeconds * FrameRateDen / FrameRateNum);
+        }
+
+        public bool IsEOF
+        {
+            get { return FrameTime(m_nFrame) >= Duration; }
+        }
+
+        /// <summary>The next frame, or null at the end or when the source is not open.</summary>
+        public VideoPicture getNextPicture(bool bPreview)
+        {
+            if (!IsOpened || IsEOF)
+            {
+                return null;
+            }
+            VideoPicture picture = new VideoPicture(Width, Height, FrameTime(m_nFrame));
+            m_nFrame++;
+            return picture;
+        }
+
+        private double FrameTime(long nFrame)
+        {
+            return (double)nFrame * FrameRateNum / FrameRateDen;
+        }
+    }
+
+    /// <summary>A decoded or rendered frame; the stand-in's frames are black.</summary>
+    public class VideoPicture : IDisposable
+    {
+        internal VideoPicture(int nWidth, int nHeight, double fFrameTime)
+        {
+            Width = nWidth;
+            Height = nHeight;
+            FrameTime = fFrameTime;
+        }
+
+        public int Width { get; private set; }
+
+        public int Height { get; private set; }
+
+        /// <summary>Seconds.</summary>
+        public double FrameTime { get; private set; }
+
+        /// <summary>A frozen bitmap, usable on any thread.</summary>
+        public BitmapSource CreateBitmapSource()
+        {
+            int nStride = Width * 4;
+            BitmapSource bitmap = BitmapSource.Create(Width, Height, 96, 96, PixelFormats.Bgr32, null, new byte[nStride * Height], nStride);
+            bitmap.Freeze();
+            return bitmap;
+        }
+
+        public void Dispose()
+        {
+        }
+    }
+
+    /// <summary>Progress of an encode: 0..1 and a preview frame, which the receiver disposes.</summary>
+    public class VideoEncoderProgress
+    {
+        internal VideoEncoderProgress(double fProgress, VideoPicture picture)
+        {
+            Progress = fProgress;
+            Picture = picture;
+        }
+
+        public double Progress { get; private set; }
+
+        public VideoPicture Picture { get; private set; }
+    }
+
+    /// <summary>
+    /// Encodes and burns. Each call reports progress through the callbacks, where a false return
+    /// aborts, and then finishes. Encode writes the target file as a plain text listing of the
+    /// items, formats and bitrate; EncodeDVD/EncodeBluray author nothing and the burns write to no
+    /// disc.
+    /// </summary>
+    public class VideoEncoder
+    {
+        public delegate bool VideoEncoderCallbackEvent(VideoEncoder encoder, VideoEncoderProgress progress);
+
+        public delegate bool VideoEncoderBurnCallbackEvent(VideoEncoder encoder, double fProgress);
+
+        public enum DVDMediaSize
+        {
+            DVDMedia4_7GB,
+            DVDMedia4GB,
+            DVDMedia8GB,
+        }
+
+        public enum BlurayMediaSize
+        {
+            BD25,
+            BD50,
+        }
+
+        public event VideoEncoderCallbackEvent VideoEncoderCallback;
+
+        public event VideoEncoderBurnCallbackEvent VideoEncoderBurnCallback;
+
+        /// <summary>False if aborted through the callback; the target file is then not written.</summary>
+        public bool Encode(List<ItemData.ItemData> items, Peru.Uri target, Profile.Video videoFormat, Profile.Audio audioFormat,
+                           BitrateCalculatorResult bitrate, int nFrameRateNum, int nFrameRateDen)
+        {
+            if (!ReportEncodeProgress(items))
+            {
+                return false;
+            }
+
+            StringBuilder listing = new StringBuilder();
+            listing.AppendLine("Stand-in encoder output: no video was encoded.");
+            listing.AppendLine("Target: " + target);
+            listing.AppendLine("Video format: " + Describe(videoFormat));
+            listing.AppendLine("Audio format: " + Describe(audioFormat));
+            listing.AppendLine("Bitrate: " + Describe(bitrate));
+            listing.AppendLine("Frame rate: " + nFrameRateNum + "/" + nFrameRateDen);
+            listing.AppendLine("Items: " + items.Count);
+            foreach (ItemData.ItemData item in items)
+            {
+                listing.AppendLine("  " + DescribeItem(item));
+            }
+            File.WriteAllText(Peru.Pathes.UriToNativePath(target), listing.ToString(), Encoding.UTF8);
+            return true;
+        }
+
+        /// <summary>False if aborted through the callback.</summary>
+        public bool EncodeDVD(List<ItemData.ItemData> items, Peru.Uri profileBase, Peru.Uri tempFolder, bool bIsPal, bool bIs169, DVDMediaSize mediaSize)
+        {
+            return ReportEncodeProgress(items);
+        }
+
+        /// <summary>False if aborted through the callback.</summary>
+        public bool EncodeBluray(List<ItemData.ItemData> items, Peru.Uri profileBase, Peru.Uri tempFolder, bool bIsPal, bool bIs1080, BlurayMediaSize mediaSize)
+        {
+            return ReportEncodeProgress(items);
+        }
+
+        /// <summary>Throws if aborted through the burn callback.</summary>
+        public void BurnDVD(Adav2.Interop.ADAV adav, Adav2.Interop.Drive drive, Peru.Uri folder, string sTitle, double fWriteSpeed)
+        {
+            ReportBurnProgress();
+        }
+
+        /// <summary>Throws if aborted through the burn callback.</summary>
+        public void BurnBluray(Adav2.Interop.ADAV adav, Adav2.Interop.Drive drive, Peru.Uri folder, string sTitle, double fWriteSpeed)
+        {
+            ReportBurnProgress();
+        }
+
+        private bool ReportEncodeProgress(List<ItemData.ItemData> items)
+        {
+            double fLength = 0;
+            foreach (ItemData.ItemData item in items)
+            {
+                fLength = Math.Max(fLength, item.StartTime + item.Duration);
+            }
+
+            for (int i = 0; i <= StandInClip.ProgressSteps; i++)
+            {
+                double fProgress = (double)i / StandInClip.ProgressSteps;
+                if (VideoEncoderCallback != null)
+                {
+                    VideoPicture picture = StillPreview.StillPreview.CreatePicture(items.ToArray(), fProgress * fLength,
+                        StandInClip.ProgressPictureWidth, StandInClip.ProgressPictureHeight);
+                    if (!VideoEncoderCallback(this, new VideoEncoderProgress(fProgress, picture)))
+                    {
+                        return false;
+                    }
+                }
+            }
+            return true;
+        }
+
+        private void ReportBurnProgress()
+        {
+            for (int i = 0; i <= StandInClip.ProgressSteps; i++)
+            {
+                if (VideoEncoderBurnCallback != null && !VideoEncoderBurnCallback(this, (double)i / StandInClip.ProgressSteps))
+                {
+                    throw new OperationCanceledException("burning aborted");
+                }
+            }
+        }
+
+        private static string Describe(object value)
+        {
+            return value == null ? "none" : value.ToString();
+        }
+
+        private static string DescribeItem(ItemData.ItemData item)
+        {
+            string sLine = string.Format(CultureInfo.InvariantCulture, "{0} start={1} duration={2}",
+                item.GetType().Name, item.StartTime, item.Duration);
+            ItemData.VideoItemData video = item as ItemData.VideoItemData;
+            if (video != null)
+            {
+                sLine += string.Format(CultureInfo.InvariantCulture, " videostart={0}", video.VideoStartTime);
+            }
+            if (item.URI != null)
+            {
+                sLine += " uri=" + item.URI;
+            }
+            return sLine;
+        }
+    }
+}
