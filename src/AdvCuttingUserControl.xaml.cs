@@ -43,6 +43,12 @@ namespace MovieStudio
             // Init must run before Stop, which uses the bridge created here.
             VideoPreview.Init(itemData.URI, MainWindow.Instance.GetPreviewSkinPathUri(), MainWindow.Instance.GetEffectsBaseFolder());
 
+            // Init runs on every forward entry of the cutting page; the previous bridge must let go
+            // of the panel and buttons, or Play would toggle once per bridge.
+            if (m_TimelineBridge != null)
+            {
+                m_TimelineBridge.Detach();
+            }
             m_TimelineBridge = new TimelinePreviewCuttingBridge(itemData, cuttingTimelinePanel, VideoPreview, btnPlayStop, volumeSlider, zoomSlider);
             m_TimelineBridge.OnPlayStateChanged += new TimelinePreviewCuttingBridge.PlayStateChanged(m_TimelineBridge_OnPlayStateChanged);
 

@@ -153,7 +153,7 @@ namespace MovieStudio
                     // the caller's action.
                     if (MessageBoxResult.Yes == MessageDialog.Show(Lang._("Moviestudio.MainWindow.ChangesLossWarning", "There are unsaved changes.\nDo you really want to quit?"), Codeman.ApplicationName, MessageBoxButton.YesNo))
                     {
-                        m_activeModule.HandleMainCommand(MainCommands.saveproject);
+                        HandleMainCommand(MainCommands.saveproject);
                         return true;
                     }
                     return false;

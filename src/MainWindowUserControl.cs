@@ -521,7 +521,8 @@ namespace MovieStudio
 			
 			if (m_ThemesMainItemsListBox != null)
 			{
-				return m_ThemesMainItemsListBox.GetThemeDisplayNameFromThemeItemUri(themeItem.URI);
+				// The item stores its URI relative to the theme folder; the theme list keys by the full URI.
+				return m_ThemesMainItemsListBox.GetThemeDisplayNameFromThemeItemUri(new Peru.Uri(Interop.Moviestudio.Instance.ThemeBaseURI, themeItem.URI));
 			}
 			
 			return "";
@@ -969,7 +970,11 @@ namespace MovieStudio
 		public void ExecuteMainCommand(MainCommands command)
 		{
 			log.Info("MainCommand : " + command.ToString());
-            HandleMainCommand(command);
+            // Load, save and help are program-wide and handled by the main window; the rest stay here.
+            if (command == MainCommands.loadproject || command == MainCommands.saveproject || command == MainCommands.helpcontents)
+                MainWindow.Instance.HandleMainCommand(command);
+            else
+                HandleMainCommand(command);
 		}
 
         /// <summary>

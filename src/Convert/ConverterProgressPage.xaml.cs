@@ -277,15 +277,12 @@ namespace MovieStudio.Convert
             List<ItemData> videoItemDatas = new List<ItemData>();
             videoItemDatas.Add(videoItemData);
 
-            int nVideoBitrateEstimationMode = 1;
-            int nAudioBitrateEstimationMode = 25;
-
             var encoder = new ConverterVideoEncoder(progressItem);
             encoder.VideoEncoderCallback += new VideoEncoder.VideoEncoderCallbackEvent(encoder_VideoEncoderCallback);
 
             bool bSuccess = encoder.Encode(videoItemDatas, newVideoFfileUri,
                 m_outputPageData.SelectedMediaFormatProfile.Video, m_outputPageData.SelectedMediaFormatProfile.Audio,
-                bitrateCalculatorResult, nVideoBitrateEstimationMode, nAudioBitrateEstimationMode);
+                bitrateCalculatorResult, videoPreviewItem.FrameRateNum, videoPreviewItem.FrameRateDen);
 
             // Runs on the dispatcher thread, which owns the ObservableCollection bound to the
             // view. It is queued after the encode returns, so failed and aborted clips also leave
@@ -351,6 +348,7 @@ namespace MovieStudio.Convert
             // Starts a fresh run. Any earlier worker is asked to cancel and dropped, the durations
             // are summed, and the elapsed-time clock starts here.
             m_bAbort = false;
+            m_outputPageData.ErrorDuringEncode = false;
 
             if (m_worker != null)
             {
@@ -456,7 +454,7 @@ namespace MovieStudio.Convert
                 progressItem.ProgressImage = videoPreviewItem.PreviewImage;
                 progressItem.Progress = 0.0;
 
-                this.Dispatcher.BeginInvoke(new Action<ConverterProgressItem>((_progressItem) =>
+                this.Dispatcher.Invoke(new Action<ConverterProgressItem>((_progressItem) =>
                 {
                     lock (m_processedItems)
                     {

@@ -213,7 +213,8 @@ namespace MovieStudio.CreateMovie
 
         public void SaveProject(out List<ItemData> aItemDatas, out ValueStore valueStore)
         {
-            aItemDatas = this.m_outputPageData.ItemDatas;
+            // On the editor page the timeline is newer than the items it handed on when last left.
+            aItemDatas = this.m_wizard.CurrentPage == this.m_MainWindowUserControl ? this.m_MainWindowUserControl.timelinePanel.GetAllItems() : this.m_outputPageData.ItemDatas;
 
             // Stores the keys LoadProject reads: the project type at top level, data/Theme, and
             // data/movies/file_0 onward with no gaps.
@@ -232,6 +233,7 @@ namespace MovieStudio.CreateMovie
 
         public void HandleMainCommand(MainCommands command)
         {
+            this.m_MainWindowUserControl.HandleMainCommand(command);
         }
 
         public bool HasUnsavedChanges()

@@ -94,11 +94,13 @@ namespace MovieStudio.CreateMovie
 
         
         /// <summary>
-        /// Effects are scanned only on the first load; later loads reuse the effect manager that is
-        /// already filled.
+        /// Runs on the first load only; later loads keep the theme list with its selection, the
+        /// previews and the effect manager that is already filled.
         /// </summary>
         void SelectThemePage_Loaded(object sender, RoutedEventArgs e)
         {
+            if (m_bHandlersRegistered) return;
+
             //load themes
             IDirParser parser = new MovieStudio.Classes.AccordionItems.ThemesDirParser();
             
@@ -176,7 +178,9 @@ namespace MovieStudio.CreateMovie
 
             //be sure, theme data is up-to-date
             String sThemeTextId = m_ThemePageData.ThemeTextId;
-            if (!String.IsNullOrWhiteSpace(sThemeTextId))
+            // The list exists once the page has been loaded; a project opened on the editor page
+            // comes back here before that.
+            if (!String.IsNullOrWhiteSpace(sThemeTextId) && m_ThemesMainItemsListBox != null)
             {
                 m_ThemesMainItemsListBox.SelectedThemeTextId = sThemeTextId;
             }
@@ -277,7 +281,7 @@ namespace MovieStudio.CreateMovie
                 if (i == 0 && m_EffectManager.GetTransitionCount() > 0)
                 {
                     //first transition a random transition
-                    int nRandomIndex = Math.Min(Math.Max(0, rnd.Next(m_EffectManager.GetTransitionCount() - 1)), m_EffectManager.GetTransitionCount() - 1); //with max interval bug
+                    int nRandomIndex = Math.Min(Math.Max(0, rnd.Next(m_EffectManager.GetTransitionCount())), m_EffectManager.GetTransitionCount() - 1);
                     EffectXml xmlEffect = m_EffectManager.GetTransition(nRandomIndex);
                     TransitionItem transitionItem = new TransitionItem(GlobalDefines.DefaultTransitionItemLength, xmlEffect);
                     newOutputItems.Add(transitionItem.Data);
@@ -317,7 +321,7 @@ namespace MovieStudio.CreateMovie
                 if (i < m_ConverterPageData.Files.Count &&
                     m_EffectManager.GetTransitionCount() > 0)
                 {
-                    int nRandomIndex = Math.Min(Math.Max(0, rnd.Next(m_EffectManager.GetTransitionCount() - 1)), m_EffectManager.GetTransitionCount() - 1); //with max interval bug
+                    int nRandomIndex = Math.Min(Math.Max(0, rnd.Next(m_EffectManager.GetTransitionCount())), m_EffectManager.GetTransitionCount() - 1);
                     EffectXml xmlEffect = m_EffectManager.GetTransition(nRandomIndex);
                     TransitionItem transitionItem = new TransitionItem(GlobalDefines.DefaultTransitionItemLength, xmlEffect);
                     newOutputItems.Add(transitionItem.Data);

@@ -41,14 +41,13 @@ namespace MovieStudio.Output
         }
 
         /// <summary>
-        /// Reports true when estimatedFileSizeLabel is visible, but the setter makes the label
-        /// visible only when the value is false, so reading back a set value gives its opposite.
+        /// True when the per-file quality grid is shown instead of the single size label.
         /// </summary>
         public bool EnableMultiFileDisplay
         {
             get
             {
-                return this.estimatedFileSizeLabel.Visibility == Visibility.Visible;
+                return this.multiQualityDisplayGrid.Visibility == Visibility.Visible;
             }
             set
             {

@@ -61,7 +61,7 @@ namespace MovieStudio.Interop.ItemData
         /// </summary>
         public ItemData Clone(bool bDeep)
         {
-            ItemData copy = Create(GetType().Name);
+            ItemData copy = (ItemData)Activator.CreateInstance(GetType());
             copy.ReadFrom(ToXml());
             if (!bDeep)
             {

@@ -74,6 +74,20 @@ namespace MovieStudio.Classes.TimelineBridges
             m_Timer.Tick += timer_Tick;
         }
 
+        /// <summary>
+        /// Unhooks this bridge from the timeline, the volume slider and the play button, so that a
+        /// bridge made for the next video does not share them with this one.
+        /// </summary>
+        public void Detach()
+        {
+            m_Timer.Stop();
+            m_Timeline.OnSkipToTime      -= m_Timeline_OnSkipToTime;
+            m_Timeline.OnSkipXFrames     -= m_Timeline_OnSkipXFrames;
+            m_Timeline.OnZoomChanged     -= m_Timeline_OnZoomChanged;
+            m_volumeSlider.ValueChanged -= m_volumeSlider_ValueChanged;
+            m_PlayStopButton.Click -= m_PlayStopButton_Click;
+        }
+
         void m_volumeSlider_ValueChanged(object sender, System.Windows.RoutedPropertyChangedEventArgs<double> e)
         {
             m_Preview.Volume = e.NewValue;
@@ -89,7 +103,8 @@ namespace MovieStudio.Classes.TimelineBridges
 
         private double m_Timeline_OnSkipXFrames(int nFrameCount)
         {
-            return m_Preview.SkipXFrames(nFrameCount);
+            // The preview steps in source time; the timeline works without the item's start offset.
+            return m_Preview.SkipXFrames(nFrameCount) - m_Item.VideoStartTime;
         }
 
         private void m_Timeline_OnZoomChanged(double fScale)

@@ -100,6 +100,8 @@ namespace MovieStudio.Classes.TimelineBridges
 
         void m_Preview_OnPlayerStopped()
         {
+            // A player that stopped by itself (end of the items) is no longer polled for the cursor.
+            m_Timer.Stop();
             UpdateButtonStates();
         }
 

@@ -629,8 +629,8 @@ namespace MovieStudio.Output.Classes
             int nWidth = MainWindow.Instance.Settings.MaxVideoWidth;
             int nHeight = MainWindow.Instance.Settings.MaxVideoHeight;
             
-            int nWidthMax = (nWidth * 150)/100;
-            int nHeightMax = (nHeight * 150) / 100;
+            long nWidthMax = (nWidth * 150L)/100;
+            long nHeightMax = (nHeight * 150L) / 100;
 
             foreach (VideoQuality quality in aspect)
             {

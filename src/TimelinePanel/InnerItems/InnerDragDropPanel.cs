@@ -182,7 +182,7 @@ namespace MovieStudio.TimelinePanel.InnerItems
 					bTransitionItemToner = true;
 					// A transition item dropped over an audio transition takes that item's index,
 					// and the later snap checks no longer override it.
-					m_BestPosition = Children.IndexOf(t);
+					m_BestPosition = InternalChildren.IndexOf(t);
 				}
 
 				if (!bSearchingForTransitionItem && ((dFront < SNAP_DELTA) || (dBack < SNAP_DELTA)))
@@ -195,7 +195,7 @@ namespace MovieStudio.TimelinePanel.InnerItems
 							// Snapping to the front inserts before the item, and snapping to the
 							// back (below) inserts after it at index + 1.
 							if (!bTransitionItemToner)
-							  m_BestPosition = Children.IndexOf(t);
+							  m_BestPosition = InternalChildren.IndexOf(t);
 						}
 						// The neighbour is shifted by SNAP_DELTA pixels to open a visible gap;
 						// moveTo(0) puts it back when it is no longer close.
@@ -207,7 +207,7 @@ namespace MovieStudio.TimelinePanel.InnerItems
 						{
 							fBestValue = dBack;
 							if (!bTransitionItemToner)
-							  m_BestPosition = Children.IndexOf(t) + 1;
+							  m_BestPosition = InternalChildren.IndexOf(t) + 1;
 						}
 						t.moveTo(-SNAP_DELTA);
 					}
@@ -728,9 +728,9 @@ namespace MovieStudio.TimelinePanel.InnerItems
 			bool bItemHovered = false;
 			if (DraggingAllowed)
 			{
-				for (int i= 0; i < Children.Count; i++)
+				for (int i= 0; i < InternalChildren.Count; i++)
 				{
-					var item = (TimelineBaseItem)Children[i];
+					var item = (TimelineBaseItem)InternalChildren[i];
 					bool bModified = item.SetHovered(item == hoveredItem);
 					if (item.GetHovered)
 					{
@@ -764,7 +764,7 @@ namespace MovieStudio.TimelinePanel.InnerItems
 					}
 					if (bModified)
 					{
-						Panel.SetZIndex(Children[i], ((TimelineBaseItem)Children[i]).zOrder);
+						Panel.SetZIndex(InternalChildren[i], ((TimelineBaseItem)InternalChildren[i]).zOrder);
 					}
 				}
 			}
@@ -946,9 +946,9 @@ namespace MovieStudio.TimelinePanel.InnerItems
 				{
 					m_FirstSelectedItem = ItemsAtMousePos[0];
 					itemAtMousePos = m_FirstSelectedItem;
-					for (int i = 0; i < Children.Count; i++)
+					for (int i = 0; i < InternalChildren.Count; i++)
 					{
-						var item = (TimelineBaseItem)Children[i];
+						var item = (TimelineBaseItem)InternalChildren[i];
 						if (item != itemAtMousePos)
 						{
 							item.Selected = false;
@@ -987,9 +987,9 @@ namespace MovieStudio.TimelinePanel.InnerItems
 				//search all items between these two and select them
 				double startTime = Math.Min(m_FirstSelectedItem.Data.StartTime, itemAtMousePos.Data.StartTime);
 				double endTime = Math.Max(m_FirstSelectedItem.Data.StartTime + m_FirstSelectedItem.Data.Duration, itemAtMousePos.Data.StartTime + itemAtMousePos.Data.Duration);
-				for (int i = 0; i < Children.Count; i++)
+				for (int i = 0; i < InternalChildren.Count; i++)
 				{
-					var item = (TimelineBaseItem)Children[i];
+					var item = (TimelineBaseItem)InternalChildren[i];
 					// An item is selected if its start or its end lies strictly inside the range;
 					// the bounds themselves do not count, so the anchor is selected only when
 					// another item defines a wider range.
@@ -1000,9 +1000,9 @@ namespace MovieStudio.TimelinePanel.InnerItems
 			}
 			else
 			{
-				for (int i = 0; i < Children.Count; i++)
+				for (int i = 0; i < InternalChildren.Count; i++)
 				{
-					var item = (TimelineBaseItem)Children[i];
+					var item = (TimelineBaseItem)InternalChildren[i];
 					if (item == itemAtMousePos)
 					{
 						// Ctrl toggles the item, but only when it matches the anchor's kind.
@@ -1034,9 +1034,9 @@ namespace MovieStudio.TimelinePanel.InnerItems
 
     public void ForceSingleItemSelection(TimelineBaseItem itemToSelect, bool bNeedSingleItemOnly)
     {
-      for (int i = 0; i < Children.Count; i++)
+      for (int i = 0; i < InternalChildren.Count; i++)
       {
-        var item = (TimelineBaseItem)Children[i];
+        var item = (TimelineBaseItem)InternalChildren[i];
         if (bNeedSingleItemOnly)
         {
           item.Selected = (item == itemToSelect);
@@ -1356,9 +1356,7 @@ namespace MovieStudio.TimelinePanel.InnerItems
 		new public UIElementCollection Children
 		{
 			// Children is hidden so code outside this panel cannot reach the collection directly;
-			// inside this class the name still resolves to this getter, so every use of Children
-			// here throws InvalidOperationException, while InternalChildren reads the real
-			// collection.
+			// this class itself works on InternalChildren.
 			get { throw new InvalidOperationException(); }
 		}
 
