@@ -1,0 +1,44 @@
+// Tests of utils: the output file name (job 36), time texts (jobs 30, 45) and the output settings of a project without videos (job 20).
+using MovieStudio.Classes;
+using MovieStudio.Classes.AccordionItems;
+using Xunit;
+
+namespace MovieStudio.Tests
+{
+    public class UtilsTests
+    {
+        // Job 36: the output page names the file utils.GetFilename(name, profile extension, 0).
+        [Theory]
+        [InlineData("My movie", "mp4", 0, "My movie.mp4")]
+        [InlineData("My movie.mp4", ".mp4", 0, "My movie.mp4")]
+        [InlineData("clip.mp4", "mp4", 2, "clip (2).mp4")]
+        [InlineData("clip", ".avi", 3, "clip (3).avi")]
+        public void OutputFileNameGetsTheExtensionOnceAndTheCounterBeforeIt(string sName, string sExtension, int nCounter, string sExpected)
+        {
+            Assert.Equal(sExpected, utils.GetFilename(sName, sExtension, nCounter));
+        }
+
+        // Jobs 30 and 45: the timeline ruler and the cut summary show times as HH:MM:SS,mmm.
+        [Theory]
+        [InlineData(3725.5, "01:02:05,500")]
+        [InlineData(0.9999, "00:00:00,999")]
+        public void TimeTextSplitsHoursMinutesSecondsAndTruncatesMilliseconds(double fTime, string sExpected)
+        {
+            Assert.Equal(sExpected, utils.FormatTimeString(fTime));
+        }
+
+        // Job 20: a timeline without video clips gets PAL 16:9 at 1/25 and no size limit.
+        [Fact]
+        public void ProjectWithoutVideosGetsPalWidescreenDefaults()
+        {
+            DisplaySettings settings = utils.GetOptimalSettings(new VideoPreviewItem[] { null });
+
+            Assert.Equal(1, settings.FrameRateNum);
+            Assert.Equal(25, settings.FrameRateDen);
+            Assert.True(settings.IsPal);
+            Assert.True(settings.Is169);
+            Assert.Equal(int.MaxValue, settings.MaxVideoWidth);
+            Assert.Equal(int.MaxValue, settings.MaxVideoHeight);
+        }
+    }
+}
