@@ -102,12 +102,6 @@ namespace MovieStudio.Interop.EffectXml
 
         public EffectType GetEffectType { get; private set; }
 
-        /// <summary>The effect.xml file (a new instance on every call).</summary>
-        public Peru.Uri GetEffectUri()
-        {
-            return new Peru.Uri(m_sUri);
-        }
-
         /// <summary>The effect.xml relative to the scanned folder, e.g. "sepia/effect.xml".</summary>
         public Peru.Uri GetEffectUriRelative()
         {
