@@ -1,6 +1,8 @@
-// Tests of utils: the output file name (job 36), time texts (jobs 30, 45) and the output settings of a project without videos (job 20).
+// Tests of utils: the output file name (job 36), time texts (jobs 30, 45), the output settings of a project without videos (job 20)
+// and the file dialog filters (jobs 10, 11, 41).
 using MovieStudio.Classes;
 using MovieStudio.Classes.AccordionItems;
+using MovieStudio.Interop;
 using Xunit;
 
 namespace MovieStudio.Tests
@@ -39,6 +41,26 @@ namespace MovieStudio.Tests
             Assert.True(settings.Is169);
             Assert.Equal(int.MaxValue, settings.MaxVideoWidth);
             Assert.Equal(int.MaxValue, settings.MaxVideoHeight);
+        }
+
+        // Jobs 10 and 11: the load and save dialogs offer the project extension.
+        [Fact]
+        public void ProjectFilterOffersTheProjectExtension()
+        {
+            Assert.EndsWith("|*.msproj", utils.GetFilterStringForProject());
+        }
+
+        // Job 41: the Add dialog first offers all extensions of the asked types together, then one filter each.
+        [Fact]
+        public void FileTypeFilterListsAllExtensionsThenEachOne()
+        {
+            string[] parts = utils.GetFilterStringForFileTypes(new[] { Filetypes.Video, Filetypes.Image }).Split('|');
+
+            Assert.Equal("All supported files", parts[0]);
+            Assert.Contains("*.avi", parts[1].Split(';'));
+            Assert.Contains("*.jpg", parts[1].Split(';'));
+            Assert.Equal(parts[1].Split(';').Length, (parts.Length - 2) / 2);
+            Assert.Contains("avi file (*.avi)", parts);
         }
     }
 }
