@@ -374,7 +374,7 @@ namespace MovieStudio.Interop.ItemData
     }
 
     /// <summary>A theme background with an editable text in the theme's font.</summary>
-    public class ThemeItemDataBackgroundWithText : ThemeItemDataBackground
+    public class ThemeItemDataBackgroundWithText : ThemeItemDataBackground, IThemeText
     {
         public ThemeItemDataBackgroundWithText()
         {
@@ -393,16 +393,13 @@ namespace MovieStudio.Interop.ItemData
         internal override void WriteTo(XElement e)
         {
             base.WriteTo(e);
-            ThemeText.Write(e, Text, FontName, FontSize, FontColor);
+            ThemeText.Write(e, this);
         }
 
         internal override void ReadFrom(XElement e)
         {
             base.ReadFrom(e);
-            Text = (string)e.Attribute("text");
-            FontName = (string)e.Attribute("font");
-            FontSize = (int)e.Attribute("size");
-            FontColor = ThemeText.ReadColor(e);
+            ThemeText.Read(e, this);
         }
     }
 
@@ -411,7 +408,7 @@ namespace MovieStudio.Interop.ItemData
     }
 
     /// <summary>A theme subtitle with an editable text in the theme's font.</summary>
-    public class ThemeItemDataSubtitleWithText : ThemeItemDataSubtitle
+    public class ThemeItemDataSubtitleWithText : ThemeItemDataSubtitle, IThemeText
     {
         public ThemeItemDataSubtitleWithText()
         {
@@ -430,16 +427,13 @@ namespace MovieStudio.Interop.ItemData
         internal override void WriteTo(XElement e)
         {
             base.WriteTo(e);
-            ThemeText.Write(e, Text, FontName, FontSize, FontColor);
+            ThemeText.Write(e, this);
         }
 
         internal override void ReadFrom(XElement e)
         {
             base.ReadFrom(e);
-            Text = (string)e.Attribute("text");
-            FontName = (string)e.Attribute("font");
-            FontSize = (int)e.Attribute("size");
-            FontColor = ThemeText.ReadColor(e);
+            ThemeText.Read(e, this);
         }
     }
 
@@ -467,19 +461,31 @@ namespace MovieStudio.Interop.ItemData
     }
 
     /// <summary>The text attributes both themed-text items store; the colour as "#AARRGGBB".</summary>
+    /// <summary>The editable text of the two themed text items, which have different bases.</summary>
+    internal interface IThemeText
+    {
+        string Text { get; set; }
+        string FontName { get; set; }
+        int FontSize { get; set; }
+        Color FontColor { get; set; }
+    }
+
     internal static class ThemeText
     {
-        public static void Write(XElement e, string sText, string sFontName, int nFontSize, Color color)
+        public static void Write(XElement e, IThemeText item)
         {
-            e.SetAttributeValue("text", sText);
-            e.SetAttributeValue("font", sFontName);
-            e.SetAttributeValue("size", nFontSize);
-            e.SetAttributeValue("color", color.ToString(CultureInfo.InvariantCulture));
+            e.SetAttributeValue("text", item.Text);
+            e.SetAttributeValue("font", item.FontName);
+            e.SetAttributeValue("size", item.FontSize);
+            e.SetAttributeValue("color", item.FontColor.ToString(CultureInfo.InvariantCulture));
         }
 
-        public static Color ReadColor(XElement e)
+        public static void Read(XElement e, IThemeText item)
         {
-            return (Color)ColorConverter.ConvertFromString((string)e.Attribute("color"));
+            item.Text = (string)e.Attribute("text");
+            item.FontName = (string)e.Attribute("font");
+            item.FontSize = (int)e.Attribute("size");
+            item.FontColor = (Color)ColorConverter.ConvertFromString((string)e.Attribute("color"));
         }
     }
 
