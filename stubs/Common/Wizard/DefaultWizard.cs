@@ -64,7 +64,7 @@ namespace Common.Wizard
         }
 
         /// <summary>
-        /// Shows a page. The first page is entered here (OnEnter, show, PageChanged, OnEntered); a later assignment
+        /// Shows a page. The first page is entered here (OnEnter, show, PageChanged, OnEntered once it is loaded); a later assignment
         /// only shows the page and raises PageChanged, its callers run OnEnter/OnEntered themselves.
         /// </summary>
         public IWizardPage CurrentPage
@@ -80,7 +80,7 @@ namespace Common.Wizard
                 showPage(value, null);
                 if (firstPage)
                 {
-                    value.OnEntered(true);
+                    enterWhenLoaded(value, true);
                 }
             }
         }
@@ -143,7 +143,7 @@ namespace Common.Wizard
             if (outTransition == null)
             {
                 showPage(newPage, forward);
-                newPage.OnEntered(forward);
+                enterWhenLoaded(newPage, forward);
                 return;
             }
             // The new page is shown once the old one has played its exit.
@@ -151,7 +151,7 @@ namespace Common.Wizard
             storyboard.Completed += (sender, e) =>
             {
                 showPage(newPage, forward);
-                newPage.OnEntered(forward);
+                enterWhenLoaded(newPage, forward);
             };
             storyboard.Begin((FrameworkElement)oldPage);
         }
@@ -177,6 +177,24 @@ namespace Common.Wizard
                     inTransition.Begin((FrameworkElement)page);
                 }
             }
+        }
+
+        /// <summary>Calls OnEntered once the shown page is loaded: at once if it already is, else from its next Loaded event.</summary>
+        private static void enterWhenLoaded(IWizardPage page, bool forward)
+        {
+            FrameworkElement element = (FrameworkElement)page;
+            if (element.IsLoaded)
+            {
+                page.OnEntered(forward);
+                return;
+            }
+            RoutedEventHandler handler = null;
+            handler = (sender, e) =>
+            {
+                element.Loaded -= handler;
+                page.OnEntered(forward);
+            };
+            element.Loaded += handler;
         }
 
         private static Storyboard transition(IWizardPage page, PageTransitionOverride.TransitionTypeEnum type)
