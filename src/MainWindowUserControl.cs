@@ -137,15 +137,12 @@ namespace MovieStudio
 
 
         /// <summary>
-        /// Runs on every entry to the page. The undo history always starts over. Page data is only
-        /// loaded into the timeline when no project was loaded through LoadProject since the last
-        /// entry.
+        /// Runs on every entry to the page. Page data is only loaded into the timeline when no
+        /// project was loaded through LoadProject since the last entry; then the undo history
+        /// starts over with that timeline, else it keeps the snapshot LoadProject stored.
         /// </summary>
         private void InitProjectState()
         {
-            m_aUndoStack.Clear();
-            m_aUndoStackPosition = null;
-
             if (m_bProjectLoaded == false)
             {
                 if (m_data.ItemDatas != null && m_data.ItemDatas.Count > 0)
@@ -158,9 +155,10 @@ namespace MovieStudio
                 {
                     this.setState(new ItemData[0]);
                 }
-                // The position is set to the first entry of the freshly cleared stack, whatever
-                // the timeline change pushed while the state was set.
-                m_aUndoStackPosition = m_aUndoStack.First;
+                // The change handler is not attached on the first entry, so the starting snapshot
+                // is pushed here; from a null position pushState drops whatever setState pushed.
+                m_aUndoStackPosition = null;
+                this.pushState();
             }
 
             // The flag lasts for one page entry only, so the next entry loads from page data
@@ -947,7 +945,8 @@ namespace MovieStudio
         }
         
         /// <summary>
-        /// Adds the stored ItemData objects themselves, not copies, to the timeline.
+        /// Adds copies of the stored ItemData objects to the timeline, so later edits leave the
+        /// stored snapshot as it is.
         /// </summary>
         private void setState(ItemData[] state)
         {
@@ -958,7 +957,7 @@ namespace MovieStudio
                 
             foreach (ItemData item in state)
             {
-                timelinePanel.AddItem(item);
+                timelinePanel.AddItem(item.Clone(false));
             }
             
             timelinePanel.EndUpdate();
