@@ -12,7 +12,7 @@ namespace MovieStudio.Controls {
 
     public class ItemEditControl :UserControl {
         protected ItemData        m_ItemData;
-        private ItemEditControlListener m_Listener;
+        protected ItemEditControlListener m_Listener;
 
         private DispatcherTimer m_Timer;
         private int             m_nUpdateIntervall;

@@ -2,6 +2,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.ComponentModel;
+using System.Windows;
 using Ash_Lang2.Interop;
 using MovieStudio.Interop;
 using MovieStudio.Interop.EffectXml;
@@ -48,7 +49,21 @@ namespace MovieStudio.Controls
             addEffect(effectsProvider, FeatureStructDefines.nEffectFilterSepia, Lang._("MovieStudio.VideoEffectsControl.Sepia", "Sepia"));
             addEffect(effectsProvider, FeatureStructDefines.nEffectFilterInverse, Lang._("MovieStudio.VideoEffectsControl.Inverse", "Inverse colours"));
 
+            // Normalizing is a built-in effect without a shader: offered as an action, not in the list.
+            normalizeButton.Content = Lang._("MovieStudio.VideoEffectsControl.Normalize", "Normalize audio");
+            normalizeButton.Visibility = effectsProvider.EffectAvailable(FeatureStructDefines.nEffectFilterNormalize) ? Visibility.Visible : Visibility.Collapsed;
+
             DataContext = this;
+        }
+
+        /// <summary>
+        /// Ends the edit unchanged first, so no OK replaces the item and drops what the analysis
+        /// adds, then queues the normalize analysis for the item on the timeline.
+        /// </summary>
+        private void Button_Normalize_Click(object sender, RoutedEventArgs e)
+        {
+            m_Listener.EndEdit(false);
+            MainWindow.Instance.m_mainWindowUserControl.NormalizeItem(m_ItemData);
         }
 
         /// <summary>
