@@ -1,4 +1,4 @@
-// Stand-in for the program's native video decoder and encoder: it decodes no file and writes no video. A file opens as a blank clip in the stand-in's own fixed format (StandInClip: 10 s, 640x360, 25 fps, square pixels), not the file's real length or size, which the stand-in cannot read; Encode writes a plain text listing of what it was given.
+// Stand-in for the program's native video decoder and encoder: it decodes no file and writes no video. A file opens as a blank clip in the stand-in's own fixed format (StandInClip: 10 s, 640x360, 25 fps, reported as a 16:9 picture), not the file's real length or size, which the stand-in cannot read; Encode writes a plain text listing of what it was given.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -88,14 +88,20 @@ namespace MovieStudio.Interop.Video
             get { return StandInClip.FrameRateDen; }
         }
 
+        /// <summary>With PixelAspectDen, the picture's display aspect: width:height reduced (16/9).</summary>
         public int PixelAspectNum
         {
-            get { return 1; }
+            get { return Width / Gcd(Width, Height); }
         }
 
         public int PixelAspectDen
         {
-            get { return 1; }
+            get { return Height / Gcd(Width, Height); }
+        }
+
+        private static int Gcd(int a, int b)
+        {
+            return b == 0 ? a : Gcd(b, a % b);
         }
 
         /// <summary>Moves to the frame nearest to the time (seconds).</summary>
