@@ -1,7 +1,8 @@
-// Stand-in for the program's native engine host: startup, devices and help are plain stand-ins; settings, paths, project files, features and file extensions work for real.
+// Stand-in for the program's native engine host: startup, devices and help (a plain page beside the exe) are plain stand-ins; settings, paths, project files, features and file extensions work for real.
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Text;
 using System.Windows;
@@ -89,9 +90,20 @@ namespace MovieStudio.Interop
         {
         }
 
-        /// <summary>The stand-in ships no help files, so no help is shown.</summary>
+        /// <summary>
+        /// Opens the help page beside the exe (help\&lt;language id&gt;.html; en-us.html for a language
+        /// without one) at the topic's anchor in the system's default program.
+        /// </summary>
         public void ShowHelp(string sLangFullId, string sHelpTopicId)
         {
+            Peru.Debug.OutputDebugString("ShowHelp language " + sLangFullId + " topic " + sHelpTopicId + "\n");
+            string sFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "help");
+            string sPage = Path.Combine(sFolder, sLangFullId + ".html");
+            if (!File.Exists(sPage))
+            {
+                sPage = Path.Combine(sFolder, "en-us.html");
+            }
+            Process.Start(new ProcessStartInfo(new Uri(sPage).AbsoluteUri + "#" + sHelpTopicId) { UseShellExecute = true });
         }
 
         /// <summary>The stand-in does not hook Windows autoplay.</summary>
