@@ -1,4 +1,4 @@
-// Stand-in for the maker's online service (Ash_Inet): registration always answers "not full version", analytics and web targets reach no network.
+// Stand-in for the maker's online service (Ash_Inet): registration always answers "not full version", analytics and web targets reach no network, menu ids have plain English captions.
 namespace Ash_Inet
 {
     /// <summary>
@@ -29,11 +29,22 @@ namespace Ash_Inet
         }
 
         /// <summary>
-        /// The service defines no menu texts, so every id gives an empty text.
+        /// Captions of the marketplace status (MP_STATUS), the buy button (20) and the problem report
+        /// entry (17); any other id gives an empty text.
         /// </summary>
         public static string MenuItemsGetText(Ash_Inet2.AinetMenuID id)
         {
-            return string.Empty;
+            switch (id)
+            {
+                case Ash_Inet2.AinetMenuID.MP_STATUS:
+                    return "Marketplace";
+                case Ash_Inet2.ProblemReportID:
+                    return "Send problem report";
+                case (Ash_Inet2.AinetMenuID)20:
+                    return "Buy now";
+                default:
+                    return string.Empty;
+            }
         }
 
         /// <summary>

@@ -1,5 +1,6 @@
-// Stand-in for the maker's online service (Ash_Inet): the low-level calls; service menus have no entries and a problem report is not sent.
+// Stand-in for the maker's online service (Ash_Inet): the low-level calls; the only service menu entry is the program's own problem report, and a report is not sent.
 using System;
+using System.Runtime.InteropServices;
 
 namespace Ash_Inet
 {
@@ -29,6 +30,12 @@ namespace Ash_Inet
             AINETRESULT_REQUEST_APP_CLOSE = 1,
         }
 
+        /// <summary>
+        /// The one service menu entry, in the Help menu: the program handles this id itself by
+        /// sending a problem report with all logs.
+        /// </summary>
+        internal const AinetMenuID ProblemReportID = (AinetMenuID)17;
+
         public static void ainet_SetProductLang(string langFullId)
         {
         }
@@ -49,38 +56,48 @@ namespace Ash_Inet
         }
 
         /// <summary>
-        /// Every service menu is empty.
+        /// The Help menu holds the one entry (ProblemReportID); the other menus are empty.
         /// </summary>
         public static int ainet_GetMenuItemsCount(AinetMenuType type)
         {
-            return 0;
+            return type == AinetMenuType.AINET_MENU_HELP ? 1 : 0;
         }
 
         public static AinetMenuID ainet_GetMenuItemsID(AinetMenuType type, int index)
         {
-            throw new ArgumentOutOfRangeException("index", "the service menus have no entries");
-        }
-
-        public static IntPtr ainet_GetMenuItemsText(AinetMenuType type, int index)
-        {
-            throw new ArgumentOutOfRangeException("index", "the service menus have no entries");
-        }
-
-        public static IntPtr ainet_GetMenuItemsImagePNG(AinetMenuType type, int index)
-        {
-            throw new ArgumentOutOfRangeException("index", "the service menus have no entries");
+            return ProblemReportID;
         }
 
         /// <summary>
-        /// Nothing here hands out strings, so there is nothing to free.
+        /// The entry's caption as a new wide string, which the caller frees with ainet_FreeWideString.
+        /// </summary>
+        public static IntPtr ainet_GetMenuItemsText(AinetMenuType type, int index)
+        {
+            return Marshal.StringToHGlobalUni(AshInetManager.MenuItemsGetText(ProblemReportID));
+        }
+
+        /// <summary>
+        /// The entry has no icon: IntPtr.Zero.
+        /// </summary>
+        public static IntPtr ainet_GetMenuItemsImagePNG(AinetMenuType type, int index)
+        {
+            return IntPtr.Zero;
+        }
+
+        /// <summary>
+        /// Frees a string from ainet_GetMenuItemsText; IntPtr.Zero is left alone.
         /// </summary>
         public static void ainet_FreeWideString(IntPtr text)
         {
+            Marshal.FreeHGlobal(text);
         }
 
+        /// <summary>
+        /// The service has nothing to do for an entry, so it never asks the program to close (0).
+        /// </summary>
         public static AinetResult ainet_ProcessMenuItem(IntPtr hwnd, int id)
         {
-            throw new ArgumentOutOfRangeException("id", "the service menus have no entries");
+            return 0;
         }
     }
 }
