@@ -35,6 +35,12 @@ namespace MovieStudio.Interop
             get { return s_instance; }
         }
 
+        /// <summary>The user's application-data folder of the program.</summary>
+        internal string UserFolder
+        {
+            get { return m_userFolder; }
+        }
+
         /// <summary>
         /// nFlag 0 = normal start, 1 = movie utility for sUtilityFile, 2 = burn utility. 0 = go on.
         /// </summary>

@@ -1,4 +1,4 @@
-// Stand-in for the program's native video decoder and encoder: it decodes no file and writes no video. A file opens as a blank clip in the stand-in's own fixed format (StandInClip: 10 s, 640x360, 25 fps, reported as a 16:9 picture), not the file's real length or size, which the stand-in cannot read; Encode writes a plain text listing of what it was given.
+// Stand-in for the program's native video decoder and encoder: it decodes no file and writes no video. A file opens as a blank clip in the stand-in's own fixed format (StandInClip: 10 s, 640x360, 25 fps, reported as a 16:9 picture), not the file's real length or size, which the stand-in cannot read; Encode and the disc encoders write a plain text listing of what they were given, and the burners copy it onto a folder standing in for the disc.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -181,8 +181,8 @@ namespace MovieStudio.Interop.Video
     /// <summary>
     /// Encodes and burns. Each call reports progress through the callbacks, where a false return
     /// aborts, and then finishes. Encode writes the target file as a plain text listing of the
-    /// items, formats and bitrate; EncodeDVD/EncodeBluray author nothing and the burns write to no
-    /// disc.
+    /// items, formats and bitrate; EncodeDVD/EncodeBluray write such a listing of the items and disc
+    /// settings into their temp folder, and the burns copy that folder onto the stand-in disc.
     /// </summary>
     public class VideoEncoder
     {
@@ -207,53 +207,87 @@ namespace MovieStudio.Interop.Video
 
         public event VideoEncoderBurnCallbackEvent VideoEncoderBurnCallback;
 
-        /// <summary>False if aborted through the callback; the target file is then not written.</summary>
+        /// <summary>False if aborted through the callback (the target file is then not written) or if the target cannot be written.</summary>
         public bool Encode(List<ItemData.ItemData> items, Peru.Uri target, Profile.Video videoFormat, Profile.Audio audioFormat,
                            BitrateCalculatorResult bitrate, int nFrameRateNum, int nFrameRateDen)
         {
-            if (!ReportEncodeProgress(items))
-            {
-                return false;
-            }
+            return ReportEncodeProgress(items) && WriteListing(items, Peru.Pathes.UriToNativePath(target),
+                "Target: " + target,
+                "Video format: " + Describe(videoFormat),
+                "Audio format: " + Describe(audioFormat),
+                "Bitrate: " + Describe(bitrate),
+                "Frame rate: " + nFrameRateNum + "/" + nFrameRateDen);
+        }
 
+        /// <summary>Writes listing.txt into tempFolder. False if aborted through the callback or if it cannot be written.</summary>
+        public bool EncodeDVD(List<ItemData.ItemData> items, Peru.Uri profileBase, Peru.Uri tempFolder, bool bIsPal, bool bIs169, DVDMediaSize mediaSize)
+        {
+            return ReportEncodeProgress(items) && WriteListing(items, DiscListingFile(tempFolder),
+                "Disc: DVD", "PAL: " + bIsPal, "16:9: " + bIs169, "Media size: " + mediaSize);
+        }
+
+        /// <summary>Writes listing.txt into tempFolder. False if aborted through the callback or if it cannot be written.</summary>
+        public bool EncodeBluray(List<ItemData.ItemData> items, Peru.Uri profileBase, Peru.Uri tempFolder, bool bIsPal, bool bIs1080, BlurayMediaSize mediaSize)
+        {
+            return ReportEncodeProgress(items) && WriteListing(items, DiscListingFile(tempFolder),
+                "Disc: Blu-ray", "PAL: " + bIsPal, "1080: " + bIs1080, "Media size: " + mediaSize);
+        }
+
+        /// <summary>Copies the folder onto the stand-in disc (see Burn). Throws if aborted through the burn callback.</summary>
+        public void BurnDVD(Adav2.Interop.ADAV adav, Adav2.Interop.Drive drive, Peru.Uri folder, string sTitle, double fWriteSpeed)
+        {
+            Burn(drive, folder, sTitle);
+        }
+
+        /// <summary>Copies the folder onto the stand-in disc (see Burn). Throws if aborted through the burn callback.</summary>
+        public void BurnBluray(Adav2.Interop.ADAV adav, Adav2.Interop.Drive drive, Peru.Uri folder, string sTitle, double fWriteSpeed)
+        {
+            Burn(drive, folder, sTitle);
+        }
+
+        /// <summary>
+        /// The stand-in disc is the folder named by the title in the drive's own folder (named by the
+        /// drive) in the application-data folder; the burn copies the folder's files into it.
+        /// </summary>
+        private void Burn(Adav2.Interop.Drive drive, Peru.Uri folder, string sTitle)
+        {
+            ReportBurnProgress();
+            string sDisc = Path.Combine(Moviestudio.Instance.UserFolder, drive.Name, sTitle);
+            Directory.CreateDirectory(sDisc);
+            foreach (string sFile in Directory.GetFiles(Peru.Pathes.UriToNativePath(folder)))
+            {
+                File.Copy(sFile, Path.Combine(sDisc, Path.GetFileName(sFile)), true);
+            }
+        }
+
+        private static string DiscListingFile(Peru.Uri tempFolder)
+        {
+            return Path.Combine(Peru.Pathes.UriToNativePath(tempFolder), "listing.txt");
+        }
+
+        /// <summary>The listing: the given settings, then the items. False on an I/O or access error.</summary>
+        private static bool WriteListing(List<ItemData.ItemData> items, string sFile, params string[] settings)
+        {
             StringBuilder listing = new StringBuilder();
             listing.AppendLine("Stand-in encoder output: no video was encoded.");
-            listing.AppendLine("Target: " + target);
-            listing.AppendLine("Video format: " + Describe(videoFormat));
-            listing.AppendLine("Audio format: " + Describe(audioFormat));
-            listing.AppendLine("Bitrate: " + Describe(bitrate));
-            listing.AppendLine("Frame rate: " + nFrameRateNum + "/" + nFrameRateDen);
+            foreach (string sSetting in settings)
+            {
+                listing.AppendLine(sSetting);
+            }
             listing.AppendLine("Items: " + items.Count);
             foreach (ItemData.ItemData item in items)
             {
                 listing.AppendLine("  " + DescribeItem(item));
             }
-            File.WriteAllText(Peru.Pathes.UriToNativePath(target), listing.ToString(), Encoding.UTF8);
-            return true;
-        }
-
-        /// <summary>False if aborted through the callback.</summary>
-        public bool EncodeDVD(List<ItemData.ItemData> items, Peru.Uri profileBase, Peru.Uri tempFolder, bool bIsPal, bool bIs169, DVDMediaSize mediaSize)
-        {
-            return ReportEncodeProgress(items);
-        }
-
-        /// <summary>False if aborted through the callback.</summary>
-        public bool EncodeBluray(List<ItemData.ItemData> items, Peru.Uri profileBase, Peru.Uri tempFolder, bool bIsPal, bool bIs1080, BlurayMediaSize mediaSize)
-        {
-            return ReportEncodeProgress(items);
-        }
-
-        /// <summary>Throws if aborted through the burn callback.</summary>
-        public void BurnDVD(Adav2.Interop.ADAV adav, Adav2.Interop.Drive drive, Peru.Uri folder, string sTitle, double fWriteSpeed)
-        {
-            ReportBurnProgress();
-        }
-
-        /// <summary>Throws if aborted through the burn callback.</summary>
-        public void BurnBluray(Adav2.Interop.ADAV adav, Adav2.Interop.Drive drive, Peru.Uri folder, string sTitle, double fWriteSpeed)
-        {
-            ReportBurnProgress();
+            try
+            {
+                File.WriteAllText(sFile, listing.ToString(), Encoding.UTF8);
+                return true;
+            }
+            catch (Exception e) when (e is IOException || e is UnauthorizedAccessException)
+            {
+                return false;
+            }
         }
 
         private bool ReportEncodeProgress(List<ItemData.ItemData> items)
