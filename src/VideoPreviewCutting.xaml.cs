@@ -146,7 +146,8 @@ namespace MovieStudio
         }
 
         /// <summary>
-        /// Returns the kTimeMillis attribute of the preview, or 0 without a preview host.
+        /// Returns the preview's GetTimeResult attribute (the play time in seconds), or 0 without a
+        /// preview host.
         /// </summary>
         public double GetPlayTime()
         {

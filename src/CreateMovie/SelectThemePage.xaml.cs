@@ -470,7 +470,7 @@ namespace MovieStudio.CreateMovie
 
         /// <summary>
         /// Runs off the UI thread and checks for cancellation between the costly steps. The theme
-        /// must contain a main-title background, a PICTUREVIDEO item and a second background. If
+        /// must contain a main-title background, a SUBTITLE item and a second background. If
         /// any is missing, the indexing below throws, the exception is logged, no result is
         /// produced and the blank frames stay.
         /// </summary>

@@ -460,7 +460,6 @@ namespace MovieStudio.Interop.ItemData
         }
     }
 
-    /// <summary>The text attributes both themed-text items store; the colour as "#AARRGGBB".</summary>
     /// <summary>The editable text of the two themed text items, which have different bases.</summary>
     internal interface IThemeText
     {
@@ -470,6 +469,7 @@ namespace MovieStudio.Interop.ItemData
         Color FontColor { get; set; }
     }
 
+    /// <summary>Reads and writes the text attributes both themed-text items store; the colour as "#AARRGGBB".</summary>
     internal static class ThemeText
     {
         public static void Write(XElement e, IThemeText item)

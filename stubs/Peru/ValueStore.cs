@@ -41,16 +41,6 @@ namespace Peru
             return m_element;
         }
 
-        public static ValueStore Load(Uri file)
-        {
-            return new ValueStore(XElement.Load(Pathes.UriToNativePath(file)));
-        }
-
-        public void Save(Uri file)
-        {
-            m_element.Save(Pathes.UriToNativePath(file));
-        }
-
         /// <summary>
         /// Opens the named sub-store. With Write a missing one is created in this store; with Read
         /// a missing one comes back empty and detached, so every load returns its default.
