@@ -230,10 +230,12 @@ namespace MovieStudio.Output
 		/// <param name="nextPage"></param>
 		public override void OnLeave(bool nextPage)
 		{
-			// Stores the chosen folder for the next visit; TargetDirectoryURI must be set before
-			// leaving, or ToString fails on null.
+			// Stores the chosen folder for the next visit; with no folder chosen nothing is stored.
 			global::Peru.Uri uri = m_data.TargetDirectoryURI;
-			MainWindow.Instance.StoreString(GlobalDefines.REG_LASTFOLDER_OUTPUTTREEVIEW, uri.ToString());
+			if (uri != null)
+			{
+				MainWindow.Instance.StoreString(GlobalDefines.REG_LASTFOLDER_OUTPUTTREEVIEW, uri.ToString());
+			}
 		}
 
 		/// <summary>
