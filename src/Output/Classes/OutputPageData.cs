@@ -434,7 +434,10 @@ namespace MovieStudio.Output.Classes
                     {
                         if (picture != null)
                         {
+                            // Frozen, like the file stills, so the UI thread can use it.
                             aNewImages[i] = picture.CreateBitmapSource();
+                            if (aNewImages[i].CanFreeze)
+                                aNewImages[i].Freeze();
                         }
                         else
                         {
