@@ -82,8 +82,7 @@ namespace MovieStudio.Output.Classes
             // placeholder is fully transparent.
             var aData = new byte[ (int) fWidth * (int) fHeight * 4];
 
-            // The completion handler can set the image array to null when the worker returns no
-            // result. This rebuilds all four arrays with four slots.
+            // A null image array is rebuilt here, with four slots in each of the four arrays.
             if (m_aQualityPreviewImageSourceArray == null)
             {
                 m_aQualityPreviewImageSourceArray = new ImageSource[4];
@@ -465,14 +464,14 @@ namespace MovieStudio.Output.Classes
         }
 
         /// <summary>
-        /// Completion runs on the thread that started the worker. A cancelled run keeps the
-        /// placeholders; any other run replaces the array, then sizes are recomputed because
-        /// durations may have changed.
+        /// Completion runs on the thread that started the worker. A cancelled run, or one that
+        /// returned no result, keeps the placeholders; any other run replaces the array, then
+        /// sizes are recomputed because durations may have changed.
         /// </summary>
         private void m_qualityPreviewImageWorker_RunWorkerCompleted(
             object sender, RunWorkerCompletedEventArgs e)
         {
-            if (!e.Cancelled)
+            if (!e.Cancelled && e.Result != null)
             {
                 m_aQualityPreviewImageSourceArray = (ImageSource[]) e.Result;
                 updateQualitySettings();
