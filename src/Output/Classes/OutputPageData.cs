@@ -471,6 +471,10 @@ namespace MovieStudio.Output.Classes
         private void m_qualityPreviewImageWorker_RunWorkerCompleted(
             object sender, RunWorkerCompletedEventArgs e)
         {
+            // A worker replaced by a newer load leaves the arrays and the reference to the newer
+            // one alone.
+            if (sender != m_qualityPreviewImageWorker)
+                return;
             if (!e.Cancelled && e.Result != null)
             {
                 m_aQualityPreviewImageSourceArray = (ImageSource[]) e.Result;
@@ -479,8 +483,8 @@ namespace MovieStudio.Output.Classes
                 firePropertyChanged("SelectedQualityFilename");
                 firePropertyChanged("SelectedQualityEstimatedFileSizeMB");
             }
-            // Cleared even after a cancellation, so WorkerRunning is false once any worker has
-            // completed.
+            // Cleared even after a cancellation, so WorkerRunning is false once the current worker
+            // has completed.
             m_qualityPreviewImageWorker = null;
             firePropertyChanged("WorkerRunning");
         }
