@@ -82,7 +82,8 @@ namespace MovieStudio.Output.Classes
             // placeholder is fully transparent.
             var aData = new byte[ (int) fWidth * (int) fHeight * 4];
 
-            // A null image array is rebuilt here, with four slots in each of the four arrays.
+            // The timeline load clears the image array, so this rebuilds all four arrays with four
+            // slots.
             if (m_aQualityPreviewImageSourceArray == null)
             {
                 m_aQualityPreviewImageSourceArray = new ImageSource[4];
@@ -239,7 +240,9 @@ namespace MovieStudio.Output.Classes
                     m_qualityPreviewImageWorker.CancelAsync();
                 }
             // Placeholders are reset first, so stills from the old timeline never sit beside the
-            // new ones.
+            // new ones. Clearing the array makes them four fresh slots, without names, sizes or
+            // durations left from a file load.
+            m_aQualityPreviewImageSourceArray = null;
             createDummyQualityPreviewImages();
             m_qualityPreviewImageWorker = new AshBackgroundWorker();
             m_qualityPreviewImageWorker.WorkerSupportsCancellation = true;
