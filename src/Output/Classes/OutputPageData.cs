@@ -317,6 +317,8 @@ namespace MovieStudio.Output.Classes
             var worker = (BackgroundWorker)sender;
 
             var aFiles = (Peru.Uri[])e.Argument;
+            // Held here, so a newer load that replaces the array does not receive these durations.
+            var aDurations = m_aQualityPreviewDurations;
 
             var result = new ImageSource[aFiles.Length];
 
@@ -347,7 +349,7 @@ namespace MovieStudio.Output.Classes
                             videosource.SkipToTime(videosource.Duration/2);
                             // The duration is stored so that updateQualitySettings can estimate
                             // this file's size once the worker completes.
-                            m_aQualityPreviewDurations[nOutfile] = videosource.Duration;
+                            aDurations[nOutfile] = videosource.Duration;
                             using (var videopicture = videosource.getNextPicture(true))
                             {
                                 if (videopicture != null)
