@@ -176,6 +176,10 @@ namespace MovieStudio.Output
                 fTimeRemaining = (fTimeElapsed / fProgress) - fTimeElapsed;                
             }
 
+            // The picture is made on the encoder thread, so it is frozen for the UI thread.
+            if (picture != null && picture.CanFreeze)
+                picture.Freeze();
+
             // Values are computed here and passed as arguments, so the queued update shows the
             // state at the moment of this report.
             this.Dispatcher.BeginInvoke(new OnProgressDelegate((picture2, fProgress2, fTimeElapsed2, fTimeRemaining2, phase) =>
