@@ -124,10 +124,10 @@ namespace MovieStudio.Convert
                 // Elapsed wall time since OnEntered stored m_nEncodingStartTime.
                 double fCurrentTimeSeconds = (TimeManager.TimeMillis - m_nEncodingStartTime) / 1000.0;
                 double fRemainingTimeSeconds = 0;
-                // The remaining time stays 0 for the first 60 seconds, then is extrapolated
-                // linearly. For example, 120 s elapsed at 25 % gives 120 / 25 * 100 - 120 = 360 s
-                // left.
-                if (fCurrentTimeSeconds > 60.0)
+                // The remaining time stays 0 for the first 60 seconds and while no progress is
+                // reported, then is extrapolated linearly. For example, 120 s elapsed at 25 % gives
+                // 120 / 25 * 100 - 120 = 360 s left.
+                if (fCurrentTimeSeconds > 60.0 && m_fProgress > 0.0)
                 {
                     fRemainingTimeSeconds = ((fCurrentTimeSeconds / m_fProgress) * 100.0) - fCurrentTimeSeconds;
                 }

@@ -169,9 +169,10 @@ namespace MovieStudio.Output
             // TimeMillis is in milliseconds; dividing by 1000.0 gives seconds.
             double fTimeElapsed = (Peru.TimeManager.TimeMillis - m_nEncodingStartTime) / 1000.0;            
             double fTimeRemaining = 0;
-            // No estimate is shown during the first 60 seconds, so remaining time stays 0.
-            // Example: 90 s elapsed at progress 0.25 gives 90 / 0.25 - 90 = 270 s remaining.
-            if (fTimeElapsed > 60)
+            // No estimate is shown during the first 60 seconds or while progress is 0, so remaining
+            // time stays 0. Example: 90 s elapsed at progress 0.25 gives 90 / 0.25 - 90 = 270 s
+            // remaining.
+            if (fTimeElapsed > 60 && fProgress > 0)
             {
                 fTimeRemaining = (fTimeElapsed / fProgress) - fTimeElapsed;                
             }
