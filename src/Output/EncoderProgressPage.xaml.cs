@@ -111,10 +111,10 @@ namespace MovieStudio.Output
                 this.m_encoder = Classes.EncoderProgressFactory.CreateEncoder(this.m_data, this.m_burningData);
                 m_encoder.VideoEncoderCallback += new ProjectEncoder.EncodingProgress(m_encoder_VideoEncoderCallback);
                 m_encoder.FinishedEncodingCallback += new ProjectEncoder.FinishedEncodingCallbackEvent(m_encoder_FinishedEncodingCallback);
-                m_encoder.StartEncoder();
-                // Elapsed time in every progress report is measured from this point, just after
-                // StartEncoder.
+                // Elapsed time in every progress report is measured from this point, set before
+                // StartEncoder because reports come from the encoder thread it starts.
                 m_nEncodingStartTime = Peru.TimeManager.TimeMillis;
+                m_encoder.StartEncoder();
             }
         }
 
