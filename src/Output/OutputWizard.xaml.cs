@@ -17,7 +17,7 @@ namespace MovieStudio.Output
 
 
         /// <summary>
-        /// Guards against attaching the handlers a second time if Loaded fires again.
+        /// Set once the wizard is built, so a second Loaded builds no second wizard.
         /// </summary>
         private bool m_bHandlersRegistered = false;
 
@@ -43,6 +43,8 @@ namespace MovieStudio.Output
 
         private void OutputWizard_Loaded(object sender, RoutedEventArgs e)
         {
+            if (m_bHandlersRegistered)
+                return;
             DefaultWizard wizard = new DefaultWizard();
             WizardTitle wizardTitle = new WizardTitle();
             WizardNavigationControl wizardNav = new WizardNavigationControl();
@@ -115,8 +117,8 @@ namespace MovieStudio.Output
             // add wizard
             RootLayout.Children.Add(wizard);
 
-            // Set after the wizard is added, so a later Loaded builds a new wizard without
-            // handlers; its buttons would then not close the window or show help.
+            // Set after the wizard is added; a later Loaded then leaves this wizard and its
+            // handlers in place.
             m_bHandlersRegistered = true;
         }
 
