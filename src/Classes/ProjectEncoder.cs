@@ -86,6 +86,10 @@ namespace MovieStudio.Classes
 
         private bool encoder_VideoEncoderCallback(VideoEncoder encoder, VideoEncoderProgress progress)
         {
+            // False stops the encoder once AbortEncoder has set the flag.
+            if (m_bAbortEncoding)
+                return false;
+
             // Without a subscriber the picture is not converted and encoding continues.
             if (VideoEncoderCallback != null)
             {

@@ -32,7 +32,7 @@ namespace MovieStudio.Classes
         bool m_bIsPal;
         bool m_bIs1080;
         Peru.Uri m_TempTargetFolderURI;
-        bool m_bAbortEncoding;
+        volatile bool m_bAbortEncoding;
         Thread m_encoderThread;
         ProjectEncoder.EncoderPhase m_Phase;
         bool m_bShouldBurn;
@@ -149,6 +149,12 @@ namespace MovieStudio.Classes
 
         private bool encoder_VideoEncoderBurnCallback(VideoEncoder encoder, double fProgress)
         {
+            // False stops the burn once AbortEncoder has set the flag.
+            if (m_bAbortEncoding)
+            {
+                return false;
+            }
+
             if (VideoEncoderCallback != null)
             {
                 // Reports at most once a second, and skipped reports return true. A burn progress
@@ -166,6 +172,12 @@ namespace MovieStudio.Classes
 
         private bool encoder_VideoEncoderCallback(VideoEncoder encoder, VideoEncoderProgress progress)
         {
+            // False stops the encoder once AbortEncoder has set the flag.
+            if (m_bAbortEncoding)
+            {
+                return false;
+            }
+
             if (VideoEncoderCallback != null)
             {
                 // The bitmap must be built before the picture is disposed; swapping the order

@@ -159,6 +159,11 @@ namespace MovieStudio.Classes
         //disc burn
         private bool encoder_VideoEncoderBurnCallback(VideoEncoder encoder, double fProgress)
         {
+            // False stops the burn once AbortEncoder has set the flag.
+            if (m_bAbortEncoding)
+            {
+                return false;
+            }
             // only update the gui every second to improve performance
             if (VideoEncoderCallback != null && (Peru.TimeManager.TimeMillis - m_nLastUpdateMillis > 1000))
             {
@@ -173,6 +178,11 @@ namespace MovieStudio.Classes
         //encoder
         private bool encoder_VideoEncoderCallback(VideoEncoder encoder, VideoEncoderProgress progress)
         {
+            // False stops the encoder once AbortEncoder has set the flag.
+            if (m_bAbortEncoding)
+            {
+                return false;
+            }
             if (VideoEncoderCallback != null)
             {
 #pragma warning disable 612,618
