@@ -61,6 +61,8 @@ namespace MovieStudio.Classes
             if (m_encoderThread != null) 
                 return;
             
+            m_bAbortEncoding = false;
+
             m_encoderThread = new Thread(new ThreadStart(work));
             m_encoderThread.Priority = ThreadPriority.Normal;
             m_encoderThread.Start();
