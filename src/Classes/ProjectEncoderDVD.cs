@@ -52,8 +52,8 @@ namespace MovieStudio.Classes
             m_bShouldBurn = true;
 
             // Above 5368709120 bytes (5 GiB) gives DVDMedia8GB, above 2147483648 (2 GiB) gives
-            // DVDMedia4GB, otherwise DVDMedia4_7GB. A 4700000000-byte disc therefore maps to
-            // DVDMedia4GB.
+            // DVDMedia4_7GB, otherwise DVDMedia4GB. A 4700000000-byte disc therefore maps to
+            // DVDMedia4_7GB.
             long nDiscSize = m_selectedDrive.Disc.CapacityBytes;
             if (nDiscSize > 5368709120L)
             {
@@ -61,11 +61,11 @@ namespace MovieStudio.Classes
             }
             else if (nDiscSize > 2147483648L)
             {
-                m_mediaSize = VideoEncoder.DVDMediaSize.DVDMedia4GB;
+                m_mediaSize = VideoEncoder.DVDMediaSize.DVDMedia4_7GB;
             }
             else
             {
-                m_mediaSize = VideoEncoder.DVDMediaSize.DVDMedia4_7GB;
+                m_mediaSize = VideoEncoder.DVDMediaSize.DVDMedia4GB;
             }
             // PAL only when FrameRateNum is 1 and FrameRateDen is 25; every other pair clears the
             // flag.
