@@ -63,9 +63,9 @@ namespace MovieStudio.Classes
             {
                 using (MemoryStream memStream = new MemoryStream(m_SerializedImageData, false))
                 {
-                    // BitmapCacheOption.Default may decode lazily from the stream, which is
+                    // BitmapCacheOption.OnLoad decodes the whole frame now, so the stream can be
                     // disposed right after this block.
-                    JpegBitmapDecoder decoder = new JpegBitmapDecoder(memStream, BitmapCreateOptions.None, BitmapCacheOption.Default);
+                    JpegBitmapDecoder decoder = new JpegBitmapDecoder(memStream, BitmapCreateOptions.None, BitmapCacheOption.OnLoad);
                     m_source = decoder.Frames[0];
                 }
 
