@@ -75,14 +75,14 @@ namespace MovieStudio.Adav
 		[MethodImpl(MethodImplOptions.Synchronized)]
 		public void Deinit()
 		{
-			// Deinit clears only the initialized flag, so a later InitExtended runs again although
-			// m_bInitExtended is still true.
+			// Deinit clears both flags, so after a later basic Init, InitExtended runs again.
 			if (!m_bIsInitialized)
 			{
 				return;
 			}
 			ADAV.Deinit();
 			m_bIsInitialized = false;
+			m_bInitExtended = false;
 		}
 
 		private static object m_instanceLock = new object();
