@@ -23,7 +23,7 @@ namespace MovieStudio.Classes
         /// </summary>
         public int GetMajorVersionNumber()
         {
-            RegistryKey mpKey =
+            using RegistryKey mpKey =
                 Registry.LocalMachine.OpenSubKey(
                 @"Software\Microsoft\Active Setup\Installed Components\{6BF52A52-394A-11d3-B153-00C04F79FAA6}");
             //Default Value = 0
