@@ -193,7 +193,7 @@ namespace MovieStudio.Classes
           
                 string s = Pathes.UriToNativePath(uri);
 
-                FreeImageBitmap db = new FreeImageBitmap(s);
+                using FreeImageBitmap db = new FreeImageBitmap(s);
                 
                 // The image is scaled so its height equals the timeline item height, keeping the
                 // aspect. For example, 1920x1080 with a height of 60 gives rat 18 and a 106x60
@@ -202,7 +202,7 @@ namespace MovieStudio.Classes
 
                 db.Rescale(new System.Drawing.Size((int)(db.Width/rat),(int)(db.Height/rat)),FREE_IMAGE_FILTER.FILTER_BICUBIC);
 
-                System.Drawing.Bitmap b = db.ToBitmap();
+                using System.Drawing.Bitmap b = db.ToBitmap();
 
                 BitmapImage img = new BitmapImage();
                 MemoryStream mem = new MemoryStream();
