@@ -55,8 +55,9 @@ namespace MovieStudio.Classes
                 if (data == null)
                     continue;
                 // This ratio times Width/Height on the next line reduces to
-                // PixelAspectNum/PixelAspectDen, so the average is over the pixel aspect ratios
-                // alone. A zero Width, Height or PixelAspectDen makes it infinite or NaN.
+                // PixelAspectNum/PixelAspectDen, the picture's display aspect (16/9 for a 16:9
+                // clip), so the average is over the display aspects. A zero Width, Height or
+                // PixelAspectDen makes it infinite or NaN.
                 ta = (double)(data.PixelAspectNum*data.Height)/(double)(data.PixelAspectDen*data.Width);
                 fAvgSampleAspect += (data.Width*ta)/(data.Height);
                 // The item rate is taken as FrameRateNum/FrameRateDen, the same num/den form as
