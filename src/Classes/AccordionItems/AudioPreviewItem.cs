@@ -208,7 +208,7 @@ namespace MovieStudio.Classes.AccordionItems
         public void EnsureItemInitialized()
         {
             // Runs the wait under an endless progress display, then pumps UI events until
-            // finishedWorker clears m_worker.
+            // finishedWorker or the 30-second timeout clears m_worker.
             if (m_worker != null)
             {
                 // ui blocken
@@ -223,7 +223,7 @@ namespace MovieStudio.Classes.AccordionItems
         /// <summary>
         /// If the dequeue succeeds, the work runs synchronously on this thread. If it fails, the
         /// worker is taken to be running already and is polled every 250 ms; after 120 polls Error
-        /// is set.
+        /// is set and m_worker is cleared, so the wait ends.
         /// </summary>
         public void EnsureItemInitializedNoProgress()
         {
@@ -241,6 +241,7 @@ namespace MovieStudio.Classes.AccordionItems
                         if (n > 120)
                         {
                             m_bError = true;
+                            m_worker = null;
                             break;
                         }
                         System.Threading.Thread.Sleep(250);

@@ -252,8 +252,8 @@ namespace MovieStudio.Classes.AccordionItems
                 return;
 
             // If the worker could not be taken out of the queue, this polls for it to finish: 120
-            // polls × 250 ms = 30 s. After that, m_bError is set and the polling stops. Each poll
-            // blocks the calling thread.
+            // polls × 250 ms = 30 s. After that, m_bError is set, m_worker is cleared and the
+            // polling stops. Each poll blocks the calling thread.
             if (false == ItemPreviewResolver.Instance.DequeueItem(m_worker))
             {
                 // wait for up to 30 seks
@@ -265,6 +265,7 @@ namespace MovieStudio.Classes.AccordionItems
                     if (nTimeOutCounter > 120)
                     {
                         m_bError = true;
+                        m_worker = null;
                         break;
                     }
 
