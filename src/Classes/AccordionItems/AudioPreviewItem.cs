@@ -42,11 +42,13 @@ namespace MovieStudio.Classes.AccordionItems
         }
 
         /// <summary>
-        /// This removes the worker from the queue but leaves m_worker set.
+        /// A worker this removes from the queue never runs, so the item is finished at once,
+        /// without a duration.
         /// </summary>
         public void CancelPendingThreads()
         {
-            ItemPreviewResolver.Instance.DequeueItem(m_worker);
+            if (ItemPreviewResolver.Instance.DequeueItem(m_worker))
+                finishedWorker();
         }
 
         public void MoveWorkerToFront()

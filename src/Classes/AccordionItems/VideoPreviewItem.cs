@@ -104,8 +104,13 @@ namespace MovieStudio.Classes.AccordionItems
 
         public void CancelPendingThreads()
         {
-            // Removes the worker from the queue but leaves m_worker set, so IsLoading stays true.
-            ItemPreviewResolver.Instance.DequeueItem(m_worker);
+            // A worker removed from the queue never runs, so the item is finished at once as
+            // failed, which also keeps it out of the cache.
+            if (ItemPreviewResolver.Instance.DequeueItem(m_worker))
+            {
+                m_bError = true;
+                finishedWorker();
+            }
         }
 
         public void MoveWorkerToFront()
