@@ -216,7 +216,7 @@ namespace MovieStudio.Classes.AccordionItems
 
         /// <summary>
         /// Mirrors an item's Selected flag into the list box. Multi-selection lists add or remove
-        /// the item; single-selection lists replace SelectedItem.
+        /// the item; single-selection lists replace SelectedItem when the item becomes selected.
         /// </summary>
         void previewItem_PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
@@ -234,7 +234,7 @@ namespace MovieStudio.Classes.AccordionItems
                         m_ListBox.SelectedItems.Remove(Item);
                     }
                 }
-                else
+                else if (Item.Selected == true)
                 {
                     m_ListBox.SelectedItem = Item;
                 }

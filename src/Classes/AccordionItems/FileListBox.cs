@@ -154,7 +154,7 @@ namespace MovieStudio.Classes.AccordionItems
                         m_ListBox.SelectedItems.Remove(item);
                     }
                 }
-                else
+                else if (item.Selected)
                 {
                     m_ListBox.SelectedItem = item;
                 }

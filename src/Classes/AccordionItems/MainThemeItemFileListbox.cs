@@ -108,8 +108,10 @@ namespace MovieStudio.Classes.AccordionItems
             {
                 IPreviewItem item = sender as IPreviewItem;
                 // Assigning the item that is already selected raises no further SelectedEvent,
-                // which ends the round trip with ListBoxItemSelected.
-                m_ListBox.SelectedItem = item;
+                // which ends the round trip with ListBoxItemSelected. An item that was just
+                // unselected is left alone, so the new selection stays.
+                if (item.Selected)
+                    m_ListBox.SelectedItem = item;
             }
         }
 
