@@ -353,6 +353,10 @@ namespace MovieStudio.Classes.AccordionItems
 
         private void FillSublistbox()
         {
+            // Remembered for every fill, also one made by code, so a later click compares with the
+            // theme whose items are shown.
+            m_LastSelectedItem = m_ListBox.SelectedItem;
+
             // Nothing to do when there is neither a sub listbox nor a listener.
             if (m_SubItemListBox == null && OnItemSelected == null)
                 return;
