@@ -54,8 +54,8 @@ namespace MovieStudio.Classes.AccordionItems
         }
 
         /// <summary>
-        /// Returns true only when a new scan starts. Null clears the list and the current folder;
-        /// the same folder again is ignored.
+        /// Returns true only when a new scan starts. Null clears the list and the current folder
+        /// and cancels a running scan; the same folder again is ignored.
         /// </summary>
         public bool SetCurrentFolderUri(Peru.Uri folder)
         {
@@ -64,6 +64,10 @@ namespace MovieStudio.Classes.AccordionItems
                 if (m_ParserListener != null)
                 {
                     m_ParserListener.ClearFileList();
+                }
+                if (m_ListFillWorker != null)
+                {
+                    m_ListFillWorker.CancelAsync();
                 }
                 m_ActualUri = folder;
                 return false;

@@ -108,11 +108,14 @@ namespace MovieStudio.Classes.AccordionItems {
 		/// <param name="folder">The folder's URI</param>
 		/// <returns>true, if the folder is different than the previous set</returns>
 		public bool SetCurrentFolderUri(Peru.Uri folder) {
-			// A null folder clears the list and forgets the folder, but leaves any existing
-			// watcher running.
+			// A null folder clears the list, cancels a running listing and forgets the folder, but
+			// leaves any existing watcher running.
 			if(folder == null) {
 				if(m_ParserListener != null) {
 					m_ParserListener.ClearFileList();
+				}
+				if(m_ListFillWorker != null) {
+					m_ListFillWorker.CancelAsync();
 				}
 				m_ActualUri = folder;
 				return false;

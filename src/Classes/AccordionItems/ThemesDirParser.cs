@@ -61,8 +61,8 @@ namespace MovieStudio.Classes.AccordionItems
         }
        
         /// <summary>
-        /// Returns true only when a new scan was started. A null folder clears the list and resets
-        /// the current folder, and the same folder again does nothing.
+        /// Returns true only when a new scan was started. A null folder clears the list, cancels a
+        /// running scan and resets the current folder, and the same folder again does nothing.
         /// </summary>
         public bool SetCurrentFolderUri(Uri folder)
         {
@@ -72,6 +72,7 @@ namespace MovieStudio.Classes.AccordionItems
                 {
                     m_ParserListener.ClearFileList();
                 }
+                if (m_ListFillWorker != null) m_ListFillWorker.CancelAsync();
                 m_ActualUri = folder;
                 return false;
             }
