@@ -52,9 +52,9 @@ namespace MovieStudio.Classes.AccordionItems {
                             if (pic != null && !Aborted) {
                                 
                                 BitmapSource bs = pic.CreateBitmapSource();
-                                // Height over width, scaled by pixel aspect. A 1920x1080 source
-                                // with aspect 1/1 gives 0.5625, so the frame is laid out 140.6
-                                // wide and 250 high.
+                                // The pixel width factor: PixelAspectNum/Den hold the picture's
+                                // display aspect, so a 1920x1080 source reported as 16/9 gives
+                                // 1.0 and the frame is fitted into the 250x250 square.
                                 double fRatio = (1.0 * data.PixelAspectNum * data.Height) / (1.0 * data.PixelAspectDen * data.Width );
                                
                                 Image img = new Image();
