@@ -221,8 +221,9 @@ namespace MovieStudio.Classes.AccordionItems
                 try
                 {
                     // The indexer overwrites the entry for a duplicate URI, so the last theme
-                    // parsed wins.
-                    m_ThemeNames[xml.ThemeURI.ToString()] = name;
+                    // parsed wins. The lock keeps parser threads and the UI thread apart.
+                    lock (m_ThemeNames)
+                        m_ThemeNames[xml.ThemeURI.ToString()] = name;
                 }
                 catch (Exception ex)
                 {
@@ -338,9 +339,12 @@ namespace MovieStudio.Classes.AccordionItems
                 // and an empty string is returned.
                 sCut = sCut.Substring(0, sCut.LastIndexOf("#"));
 
-                if (m_ThemeNames.ContainsKey(sCut))
+                lock (m_ThemeNames)
                 {
-                    return Ash_Lang2.AshLangManager.GetLocalString(m_ThemeNames[sCut].sID, m_ThemeNames[sCut].sText);
+                    if (m_ThemeNames.ContainsKey(sCut))
+                    {
+                        return Ash_Lang2.AshLangManager.GetLocalString(m_ThemeNames[sCut].sID, m_ThemeNames[sCut].sText);
+                    }
                 }
             }
             catch (Exception ex)
