@@ -207,13 +207,13 @@ namespace MovieStudio.Classes.AccordionItems
 
         public void OnFileDeleted(Uri uri)
         {
-            foreach (IPreviewItem item in listBoxItems)
+            // The loop runs over a copy taken on the list box's thread, which may change the list
+            // meanwhile.
+            foreach (IPreviewItem item in m_ListBox.Dispatcher.Invoke(() => new List<IPreviewItem>(listBoxItems)))
             {
                 IUriBasedPreviewItem videoItem = item as IUriBasedPreviewItem;
 
-                // Only the first matching item is removed. The break right after the removal keeps
-                // the foreach from continuing over a collection that has just changed, which would
-                // throw.
+                // Only the first matching item is removed.
                 if (videoItem != null && videoItem.Uri.Equals(uri))
                 {
                     m_ListBox.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => { listBoxItems.Remove(videoItem); }));
@@ -364,7 +364,7 @@ namespace MovieStudio.Classes.AccordionItems
         public void OnFileRenamed(Uri OldUri, Uri NewUri)
         {
             Boolean bFound = false;
-            foreach (IPreviewItem item in listBoxItems)
+            foreach (IPreviewItem item in m_ListBox.Dispatcher.Invoke(() => new List<IPreviewItem>(listBoxItems)))
             {
                 IUriBasedPreviewItem uriItem = item as IUriBasedPreviewItem;
 
