@@ -136,8 +136,9 @@ namespace MovieStudio.Controls
 
         public void AlignChangedHandler(MovieStudioAlign align)
         {
-            // Items without content alignment ignore the change, and no edit is reported.
-            if (!m_TextItem.ContentAlignAvailable)
+            // Without an item, or for items without content alignment, the change is ignored and
+            // no edit is reported.
+            if (m_TextItem == null || !m_TextItem.ContentAlignAvailable)
             {
                 return;
             }
