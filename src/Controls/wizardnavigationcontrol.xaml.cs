@@ -57,7 +57,7 @@ namespace MovieStudio.Controls
         /// <summary>
         /// The page must not be null. The method walks the Prev and Next chains to their ends, so
         /// the chain must not loop. Example: two pages before and three after give a
-        /// CurrentPageIndex of 3 and a MaxPageIndex of 4.
+        /// CurrentPageIndex of 3 and a MaxPageIndex of 6.
         /// </summary>
         public void UpdateWizardNavigation(IWizardPage page)
         {
@@ -81,7 +81,7 @@ namespace MovieStudio.Controls
 
             // CurrentPageIndex is 1-based, so the first page gets 1.
             Data.CurrentPageIndex = nCount1 + 1;
-            Data.MaxPageIndex = nCount1 + nCount2 - 1;
+            Data.MaxPageIndex = nCount1 + nCount2 + 1;
         }
         
         #region INavigationControl
