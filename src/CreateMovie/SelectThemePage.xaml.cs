@@ -661,6 +661,12 @@ namespace MovieStudio.CreateMovie
 
         void m_PreviewImageWorker_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            // A worker replaced by a newer selection neither delivers its frames nor clears the
+            // newer worker.
+            if (sender != m_PreviewImageWorker)
+            {
+                return;
+            }
             // Cancelled is tested first because reading Result on a cancelled run throws.
             // Cancelled or failed runs keep the blank frames.
             if (!e.Cancelled && e.Result != null)
