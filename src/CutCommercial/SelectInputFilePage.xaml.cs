@@ -508,6 +508,10 @@ namespace MovieStudio.CutCommercial
 
             m_data.SourceFilename = sourceFilename;
 
+            // Going back with no file chosen leaves the output page as it is.
+            if (m_data.SourceFilename == null)
+                return;
+
             // initialize output page
             string outputUri = m_data.SourceFilename.Filename;
             outputUri = outputUri.Substring(0, outputUri.Length - m_data.SourceFilename.FileExtension.Length);
