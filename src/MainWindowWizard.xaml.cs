@@ -46,6 +46,14 @@ namespace MovieStudio
 
         private void MainWindowWizard_Loaded(object sender, RoutedEventArgs e)
         {
+            // Loaded can fire again, for example when the control is shown again. The wizard is
+            // built on the first Loaded only, so it keeps its handlers and the editor control keeps
+            // a single parent.
+            if (this.m_wizard != null)
+            {
+                return;
+            }
+
             this.m_wizard = new DefaultWizard();
             this.m_wizard.PageChanged += this.m_wizard_PageChanged;
             WizardNavigationControl navigationControl = new WizardNavigationControl();
@@ -54,8 +62,7 @@ namespace MovieStudio
             WizardTitle wizardTitle = new WizardTitle();
             this.m_wizard.Title = wizardTitle;
 
-            // This handler runs on every Loaded event and builds a new wizard each time; the flag
-            // only blocks repeated subscriptions to these three events.
+            // The flag blocks repeated subscriptions to these three events.
             if (!m_bHandlersRegistered)
             {
                 this.m_wizard.HelpClick += this.wizard_HelpClick;
