@@ -587,7 +587,9 @@ namespace MovieStudio
         /// </summary>
         private bool HandleAskUserForSaveOrCancel()
         {
-            if (this.m_nLastSelectedItem < 0 && this.m_ActualEditor == null && this.m_nLastSelectedItem < this.m_ClonedItems.Count)
+            // Without an open editor there is nothing to save, even while a selection index
+            // remains (playing closes the editor and keeps it).
+            if (this.m_ActualEditor == null)
             {
                 return true;
             }
@@ -693,11 +695,11 @@ namespace MovieStudio
             }
 
 
-            // A new editor is built only when the selection actually changes, so clicking the same
-            // overlay again keeps its unsaved edits.
+            // A new editor is built only when the selection actually changes or no editor is open
+            // (playing closes it), so clicking the same overlay again keeps its unsaved edits.
             if (this.m_nSelectedItem >= 0)
             {
-                if (this.m_nLastSelectedItem != this.m_nSelectedItem)
+                if (this.m_nLastSelectedItem != this.m_nSelectedItem || this.m_ActualEditor == null)
                 {
                     this.SetActualEditor(ItemEditorfactory.CreateItemEditor(this.m_Mode, this.m_ClonedItems[this.m_nSelectedItem], this));                    
                     this.m_nLastSelectedItem = this.m_nSelectedItem;
@@ -785,7 +787,7 @@ namespace MovieStudio
 
             for (int i = 0; i < this.m_ClonedItems.Count; i++)
             {
-                if (nUpdatedItemData == i)
+                if (nUpdatedItemData == i && this.m_ActualEditor != null)
                 {
                     itemData.Add(this.m_ActualEditor.getModifiedItemData());
                 }
