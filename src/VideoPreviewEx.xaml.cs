@@ -681,12 +681,11 @@ namespace MovieStudio
 
             object selectedItemHelper = null;
 
-            if (this.m_nSelectedItem >= 0 && this.m_nSelectedItem < this.m_aOverlays.Count)
+            if (this.m_nSelectedItem >= 0)
             {
-                // m_nSelectedItem is an index into m_ClonedItems, but here it is also used as an
-                // index into m_aOverlays. The two agree only while every cloned item has an
-                // overlay; otherwise the bounds check leaves nothing highlighted.
-                selectedItemHelper = this.m_aOverlays[this.m_nSelectedItem];
+                // m_nSelectedItem is an index into m_ClonedItems; the overlay showing that item
+                // holds the same index in its ItemId.
+                selectedItemHelper = this.m_aOverlays.Find(overlay => overlay.ItemId == this.m_nSelectedItem);
             }
 
             for (int i = 0; i < this.m_aOverlays.Count; i++)
