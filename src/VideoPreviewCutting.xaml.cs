@@ -56,6 +56,13 @@ namespace MovieStudio
                 return;
             }
 
+            // The host of an earlier Init is released before it is replaced.
+            VideoPreviewHwndhost oldHost = VideoContainer.Content as VideoPreviewHwndhost;
+            if (oldHost != null)
+            {
+                oldHost.DisposeInstance();
+            }
+
             VideoContainer.Content = new VideoPreviewHwndhost(SkinPathUri, EffectBaseUri);
             VideoContainer.Visibility = System.Windows.Visibility.Visible;
             ImageContainerGrid.Visibility = System.Windows.Visibility.Hidden;
