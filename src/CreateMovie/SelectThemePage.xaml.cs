@@ -312,8 +312,9 @@ namespace MovieStudio.CreateMovie
                         newOutputItems.Add(item.Data);
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    log.Exception(ex);
                     continue;
                 }
         
