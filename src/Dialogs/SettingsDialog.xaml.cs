@@ -66,8 +66,8 @@ namespace MovieStudio.Dialogs
                 StoreSettings();
             }//if
 
-            // update background worker state
-            if( DisableBackgroundWorkerThreads == true )
+            // update background worker state from the stored setting, which Cancel leaves as it was
+            if( MainWindow.Instance.LoadInt(GlobalDefines.REG_DISABLE_THREADS, 0) != 0 )
                 ItemPreviewResolver.Instance.DisableWorker();
             else
                 ItemPreviewResolver.Instance.EnableWorker();
