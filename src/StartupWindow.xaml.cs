@@ -56,7 +56,7 @@ namespace MovieStudio
 				if (!Peru.SystemInformation.CheckAvailableDisplaySize(GlobalDefines.MinimumDisplayWidth, GlobalDefines.MinimumDisplayHeight))
 				{
 					string	caption = Lang._("MovieStudio.MainWindow.MonitorSize.Caption", "Screen resolution not supported");
-					string	message = Lang._("MovieStudio.MainWindow.Caption", "%APPNAME% is designed for a minimum screen resolution of %XRES% x %YRES% at a scaling of %DPISCALE% DPI. To avoid graphical problems please switch to a higher resolution.");
+					string	message = Lang._("MovieStudio.MainWindow.MonitorSize.Message", "%APPNAME% is designed for a minimum screen resolution of %XRES% x %YRES% at a scaling of %DPISCALE% DPI. To avoid graphical problems please switch to a higher resolution.");
 							message = message.Replace("%APPNAME%", Codeman.ApplicationName);
 							message = message.Replace("%XRES%", GlobalDefines.MinimumDisplayWidth.ToString());
 							message = message.Replace("%YRES%", GlobalDefines.MinimumDisplayHeight.ToString());
