@@ -1,4 +1,4 @@
-// Tests of trimming a timeline item by dragging its edge (job 23, ItemResizer) and of splitting a video (job 25, ItemSplitter).
+// Tests of trimming a timeline item by dragging its edge (job 23, ItemResizer) and of splitting a video or picture (job 25, ItemSplitter).
 using MovieStudio.Classes.ItemProcessor;
 using MovieStudio.Classes.TimelineBridges.ItemProcessor;
 using MovieStudio.Interop.ItemData;
@@ -43,25 +43,32 @@ namespace MovieStudio.Tests
         }
 
         // The two parts cover the original span back to back on the timeline and in the source;
-        // a split time past the end gives a full first part and an empty second one.
+        // a split time past the end gives a full first part and an empty second one. A picture's
+        // second part also starts where the first ends.
         [Theory]
-        [InlineData(3, 3, 5)]
-        [InlineData(20, 8, 0)]
-        public void SplitGivesTwoNewClipsCoveringTheOriginal(double fSplit, double fExpectedFirst, double fExpectedSecond)
+        [InlineData(true, 3, 3, 5)]
+        [InlineData(true, 20, 8, 0)]
+        [InlineData(false, 3, 3, 5)]
+        public void SplitGivesTwoNewClipsCoveringTheOriginal(bool bVideo, double fSplit, double fExpectedFirst, double fExpectedSecond)
         {
             VideoItemData video = new VideoItemData();
             video.Init(new Peru.Uri("file:///videos/clip.avi"), 60);
             video.VideoStartTime = 10;
-            video.Duration = 8;
-            video.StartTime = 7;
+            ItemData item = bVideo ? (ItemData)video : new PictureItemData();
+            item.Duration = 8;
+            item.StartTime = 7;
 
             ItemSplitter splitter = new ItemSplitter(fSplit);
-            splitter.process(video);
+            splitter.process(item);
             splitter.getResults(out ItemData first, out ItemData second);
 
-            Assert.Equal(new double[] { 7, 10, fExpectedFirst }, new[] { first.StartTime, ((VideoItemData)first).VideoStartTime, first.Duration });
-            Assert.Equal(new double[] { 7 + fExpectedFirst, 10 + fExpectedFirst, fExpectedSecond }, new[] { second.StartTime, ((VideoItemData)second).VideoStartTime, second.Duration });
-            Assert.NotEqual(video.UniqueId, first.UniqueId);
+            Assert.Equal(new double[] { 7, fExpectedFirst }, new[] { first.StartTime, first.Duration });
+            Assert.Equal(new double[] { 7 + fExpectedFirst, fExpectedSecond }, new[] { second.StartTime, second.Duration });
+            if (bVideo)
+            {
+                Assert.Equal(new double[] { 10, 10 + fExpectedFirst }, new[] { ((VideoItemData)first).VideoStartTime, ((VideoItemData)second).VideoStartTime });
+            }
+            Assert.NotEqual(item.UniqueId, first.UniqueId);
             Assert.NotEqual(first.UniqueId, second.UniqueId);
         }
     }

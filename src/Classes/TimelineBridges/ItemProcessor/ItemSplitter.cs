@@ -94,8 +94,10 @@ namespace MovieStudio.Classes.TimelineBridges.ItemProcessor
             else
             {
                 // Non-video items have no source offset; here the split time is not clamped, so a
-                // time past the duration gives a negative second duration.
+                // time past the duration gives a negative second duration. The second part
+                // starts where the first ends.
                 item1.Duration = m_fSplittingTime;
+                item2.StartTime = item1.StartTime + item1.Duration;
                 item2.Duration = item2.Duration - m_fSplittingTime;
             }
         }
