@@ -81,8 +81,9 @@ namespace MovieStudio
             get
             {
                 // A found name is cached; while the lookup returns blank it is retried on every
-                // read and the localized theme name is used.
-                if (string.IsNullOrWhiteSpace(m_sDisplayName))
+                // read and the localized theme name is used. Without a loaded theme item the
+                // caption stays blank.
+                if (m_themeItem != null && string.IsNullOrWhiteSpace(m_sDisplayName))
                 {
                     m_sDisplayName = MainWindow.Instance.m_mainWindowUserControl.GetThemeDisplayNameFromThemeItem(m_themeItem);
                     if (string.IsNullOrWhiteSpace(m_sDisplayName))
@@ -105,7 +106,8 @@ namespace MovieStudio
 
         public ThemeItem.ThemePositionEnum GetPreferredInsertPosition()
         {
-            return m_themeItem.ThemePosition;
+            // An item whose theme could not be loaded has no preferred position.
+            return m_themeItem != null ? m_themeItem.ThemePosition : ThemeItem.ThemePositionEnum.themepos_default;
         }
     }
 }

@@ -131,8 +131,9 @@ namespace MovieStudio
             get
             {
                 // A found display name is cached. A blank one is not, so the lookup repeats on
-                // every read and the localized name is returned.
-                if (String.IsNullOrWhiteSpace(m_sDisplayName))
+                // every read and the localized name is returned. Without a loaded theme item the
+                // caption stays blank.
+                if (m_themeItem != null && String.IsNullOrWhiteSpace(m_sDisplayName))
                 {
                     m_sDisplayName = MainWindow.Instance.m_mainWindowUserControl.GetThemeDisplayNameFromThemeItem(m_themeItem);
                     if (String.IsNullOrWhiteSpace(m_sDisplayName))
