@@ -591,14 +591,17 @@ namespace MovieStudio.TimelinePanel
         }
 
         /// <summary>
-        /// In splitting mode the position cursor is the split marker itself, so the time is written
-        /// to entry 0.
+        /// In splitting mode the position cursor is the split marker itself, so a shown time is
+        /// written to entry 0; hiding leaves the marker where it is.
         /// </summary>
         private void UpdatePositionControl(bool bVisible, double fTime, bool bNotifyListeners, bool bNoSkipToTime)
         {
             if (m_Mode == CuttingMode.md_Splitting)
             {
-                updateOverlays(0, TimeToScreenPos(fTime));
+                if (bVisible)
+                {
+                    updateOverlays(0, TimeToScreenPos(fTime));
+                }
                 return;
             }
             if (!bVisible)
