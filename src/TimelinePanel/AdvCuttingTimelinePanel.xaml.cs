@@ -415,13 +415,13 @@ namespace MovieStudio.TimelinePanel
         }
 
         /// <summary>
-        /// Leaves only the final entry, the end time.
+        /// Leaves only the first and the final entry, the start and the end time.
         /// </summary>
         public void ClearCuts()
         {
-            while (m_aTimes.Count > 1)
+            while (m_aTimes.Count > 2)
             {
-                m_aTimes.RemoveAt(0);
+                m_aTimes.RemoveAt(1);
             }
         }
 
