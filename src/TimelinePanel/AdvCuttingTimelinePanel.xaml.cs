@@ -231,13 +231,12 @@ namespace MovieStudio.TimelinePanel
 
         /// <summary>
         /// Selects the marker under the mouse, or none (-1), and records where a possible drag
-        /// started.
+        /// started, in item-panel coordinates like the moves that follow.
         /// </summary>
         void CuttingTimelinePanel_PreviewMouseDown(object sender, System.Windows.Input.MouseButtonEventArgs e)
         {
             m_bMouseDown = true;
             double x = e.GetPosition(m_ItemPanel).X;
-            x -= innerScrollViewer.HorizontalOffset;
             m_nMovingControl = -1;
             m_nSelectedCtrl = m_nControlAtMousePos;
             m_bIsMoving = false;
