@@ -561,7 +561,8 @@ namespace MovieStudio.TimelinePanel
                 else
                 {
                     // Dragging the start edge inward. Example: mouse at 40 gives margin 40 and
-                    // width 160, but the width never drops below fMinLength.
+                    // width 160. The edge stops fMinLength before the end, so the end stays put.
+                    fMousePositionOnPanel = Math.Min(fMousePositionOnPanel, m_fLayerStartWidth - fMinLength);
                     ResizeLayer.Width = Math.Max(fMinLength, m_fLayerStartWidth - fMousePositionOnPanel);
                     ResizeLayer.Margin = new Thickness(fMousePositionOnPanel, 0, 0, 0);
                 }
