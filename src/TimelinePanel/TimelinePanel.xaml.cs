@@ -475,7 +475,7 @@ public partial class TimelinePanel : UserControl, ICursorHandlingProvider, INoti
         else
         {
 
-            if (ptMousePosition.Y >= 0 && ptMousePosition.Y <= innerScrollViewer.ViewportHeight && ptMousePosition.X >= 0 && ptMousePosition.X < innerScrollViewer.ViewportWidth)
+            if (ptMousePosition.Y >= 0 && ptMousePosition.Y <= innerScrollViewer.ViewportHeight && ptMousePosition.X >= 0 && ptMousePosition.X < innerScrollViewer.HorizontalOffset + innerScrollViewer.ViewportWidth)
             {
                 TimelineBaseItem topitem = m_DragDropPanel.GetTopMostTimeLineItemAtXPos(e.GetPosition(m_DragDropPanel).X, 1);
 
@@ -531,9 +531,9 @@ public partial class TimelinePanel : UserControl, ICursorHandlingProvider, INoti
         {
             m_bInCursorEditing = true;
             m_fLastCursorPosition = fTemp;
-            // Capturing to the playhead keeps move and up events coming when the pointer leaves
-            // the control.
-            Mouse.Capture(positionControl);
+            // Capturing to this panel keeps move and up events coming when the pointer leaves
+            // the control; the playhead itself is not hit-testable and cannot take the capture.
+            Mouse.Capture(this);
         }
 
 
