@@ -169,7 +169,7 @@ public partial class TimelinePanel : UserControl, ICursorHandlingProvider, INoti
         double frDuration = MainWindow.Instance.Settings.FrameRateNum / (double)MainWindow.Instance.Settings.FrameRateDen;
         double fJumpDuration = nFrameCount * frDuration;
         double fDestinationTime = fCurrentTime + fJumpDuration;
-        this.GotoTime(fDestinationTime);
+        this.SetCursorPosition(fDestinationTime, bNotifyListeners);
     }
 
     public event PropertyChangedEventHandler PropertyChanged;
@@ -491,7 +491,7 @@ public partial class TimelinePanel : UserControl, ICursorHandlingProvider, INoti
             else
             {
                 // still somewhere else
-                if (m_fLastCursorPosition > 0)
+                if (m_fLastCursorPosition >= 0)
                 {
                     TimelineBaseItem topitem = m_DragDropPanel.GetTopMostTimeLineItemAtXPos(m_fLastCursorPosition, 1);
 
