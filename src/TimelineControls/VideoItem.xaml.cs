@@ -405,7 +405,7 @@ namespace MovieStudio.TimelineControls
                 // The old worker is flagged and dequeued so late results for the previous layout
                 // are not applied.
                 m_Worker.Aborted = true;
-                ItemPreviewResolver.Instance.DequeueItem(m_Worker);
+                ItemPreviewResolver.InstancePriority.DequeueItem(m_Worker);
             }
 
             m_Worker = null;
