@@ -208,8 +208,8 @@ namespace MovieStudio.Classes.TimelineBridges
             m_Timer.Stop();
 
             m_Preview.Stop();
-            // Parks the preview at the last position the timer tick reported, offset by the item's
-            // VideoStartTime.
+            // Parks the preview at the last position the timer tick reported or a seek set, offset
+            // by the item's VideoStartTime.
             m_Preview.SkipToTime(m_fCurrentTimestamp + (double)m_Item.VideoStartTime);
 
             UpdateButtonStates();
@@ -255,6 +255,7 @@ namespace MovieStudio.Classes.TimelineBridges
         {
             // Seeking stops cursor polling; the timer runs again only on the next Play.
             m_Timer.Stop();
+            m_fCurrentTimestamp = fTimeStamp;
             m_Preview.SkipToTime(fTimeStamp + (double)m_Item.VideoStartTime);
             UpdateButtonStates();
         }
