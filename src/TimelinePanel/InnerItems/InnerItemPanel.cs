@@ -255,11 +255,11 @@ namespace MovieStudio.TimelinePanel.InnerItems
                     int iUseIdx = 0;
                     // Walks the new items in order, subtracting each duration until the offset
                     // falls inside one. Example: offset 7 with durations 3 and 5 picks the second
-                    // item with offset 4. If the offset is past all of them, index 0 is used with
-                    // the offset left after every subtraction.
+                    // item with offset 4. If the offset is past all of them, the last item is used
+                    // with the offset left after the earlier ones.
                     for (int i = 0; i < replaceItem.NewItems.Count; i++)
                     {
-                        if (time - replaceItem.NewItems[i].Duration < 0)
+                        if (time - replaceItem.NewItems[i].Duration < 0 || i == replaceItem.NewItems.Count - 1)
                         {
                             iUseIdx = i;
                             break;
