@@ -3,8 +3,8 @@ namespace MovieStudio.Classes
     public class DisplaySettings
     {
         /// <summary>
-        /// Frame rate is kept as numerator over denominator, e.g. 30000/1001 for about 29.97 frames
-        /// per second.
+        /// Frame rate is kept as numerator over denominator, the length of one frame in seconds, e.g.
+        /// 1001/30000 for about 29.97 frames per second.
         /// </summary>
         public int FrameRateNum { set; get; }
         public int FrameRateDen { set; get; }
