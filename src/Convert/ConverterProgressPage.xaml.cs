@@ -252,7 +252,7 @@ namespace MovieStudio.Convert
             // Filename.
             string filenameWithouExtension = filename.Substring(0, filename.Length - videoPreviewItem.Uri.FileExtension.Length);
 
-            Uri newVideoFfileUri;
+            Uri newVideoFileUri;
             int nSuffixIndex = 0;
             StringBuilder newVideoFilename;
             // Uses the first free name in the target folder: clip.mp4, then clip (1).mp4, clip
@@ -266,10 +266,10 @@ namespace MovieStudio.Convert
                     newVideoFilename.Append(" (").Append(nSuffixIndex).Append(")");
                 }
                 newVideoFilename.Append(".").Append(m_outputPageData.SelectedMediaFormatProfile.Extension);
-                newVideoFfileUri = new Uri(m_outputPageData.TargetDirectoryURI, new Uri(newVideoFilename.ToString()));
+                newVideoFileUri = new Uri(m_outputPageData.TargetDirectoryURI, new Uri(newVideoFilename.ToString()));
 
                 nSuffixIndex++;
-            } while (Peru.System.FileExists(newVideoFfileUri));
+            } while (Peru.System.FileExists(newVideoFileUri));
 
             VideoItemData videoItemData = new VideoItemData();
             videoItemData.Init(videoPreviewItem.Uri, videoPreviewItem.Duration);
@@ -280,7 +280,7 @@ namespace MovieStudio.Convert
             var encoder = new ConverterVideoEncoder(progressItem);
             encoder.VideoEncoderCallback += new VideoEncoder.VideoEncoderCallbackEvent(encoder_VideoEncoderCallback);
 
-            bool bSuccess = encoder.Encode(videoItemDatas, newVideoFfileUri,
+            bool bSuccess = encoder.Encode(videoItemDatas, newVideoFileUri,
                 m_outputPageData.SelectedMediaFormatProfile.Video, m_outputPageData.SelectedMediaFormatProfile.Audio,
                 bitrateCalculatorResult, videoPreviewItem.FrameRateNum, videoPreviewItem.FrameRateDen);
 
