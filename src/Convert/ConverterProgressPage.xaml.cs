@@ -250,7 +250,7 @@ namespace MovieStudio.Convert
             string filename = videoPreviewItem.Uri.Filename;
             // The extension is cut off by length, so FileExtension must be the exact tail of
             // Filename.
-            string filenameWithouExtension = filename.Substring(0, filename.Length - videoPreviewItem.Uri.FileExtension.Length);
+            string filenameWithoutExtension = filename.Substring(0, filename.Length - videoPreviewItem.Uri.FileExtension.Length);
 
             Uri newVideoFileUri;
             int nSuffixIndex = 0;
@@ -260,7 +260,7 @@ namespace MovieStudio.Convert
             do
             {
                 newVideoFilename = new StringBuilder();
-                newVideoFilename.Append(filenameWithouExtension);
+                newVideoFilename.Append(filenameWithoutExtension);
                 if (nSuffixIndex > 0)
                 {
                     newVideoFilename.Append(" (").Append(nSuffixIndex).Append(")");
