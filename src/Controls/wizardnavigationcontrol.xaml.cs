@@ -61,27 +61,27 @@ namespace MovieStudio.Controls
         /// </summary>
         public void UpdateWizardNavigation(IWizardPage page)
         {
-            int nCount1 = 0;
-            int nCount2 = 0;
+            int nPagesBefore = 0;
+            int nPagesAfter = 0;
 
             IWizardPage pageCount = page;
 
             while (pageCount.Prev != null)
             {
-                nCount1++;
+                nPagesBefore++;
                 pageCount = pageCount.Prev;
             }
 
             pageCount = page;
             while (pageCount.Next != null)
             {
-                nCount2++;
+                nPagesAfter++;
                 pageCount = pageCount.Next;
             }
 
             // CurrentPageIndex is 1-based, so the first page gets 1.
-            Data.CurrentPageIndex = nCount1 + 1;
-            Data.MaxPageIndex = nCount1 + nCount2 + 1;
+            Data.CurrentPageIndex = nPagesBefore + 1;
+            Data.MaxPageIndex = nPagesBefore + nPagesAfter + 1;
         }
         
         #region INavigationControl
