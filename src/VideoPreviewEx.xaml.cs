@@ -611,20 +611,20 @@ namespace MovieStudio
             int ret = newItem.Compare(compareItem);
             if (ret != 0)
             {
-                MessageBoxResult ret2 = MessageDialog.Show(
+                MessageBoxResult answer = MessageDialog.Show(
                     Lang._("Moviestudio.Item.Changes.Text", "You have made changes to the current selected item. Would you like to apply them?"),
                     Lang._("Moviestudio.Item.Changes.Title", "Save changes?"), MessageBoxButton.YesNoCancel);
 
                 // Yes replaces the clone with the edited copy and notifies listeners. No keeps the
                 // stored clone but still re-publishes it when an overlay selection exists, so the
                 // preview goes back to the unedited state.
-                if (ret2 == MessageBoxResult.Yes)
+                if (answer == MessageBoxResult.Yes)
                 {
                     this.m_ClonedItems[nLastSelectedIndex] = newItem;
                     this.HandleUpdateItem(this.m_ClonedItems[nLastSelectedIndex], true);
                     return true;
                 }
-                else if (ret2 == MessageBoxResult.No)
+                else if (answer == MessageBoxResult.No)
                 {
                     if (this.m_nLastSelectedItem >= 0)
                     {
