@@ -578,14 +578,14 @@ namespace MovieStudio.CreateMovie
 
 
                 //prepare background data
-                MovieStudio.Interop.ItemData.ThemeItemDataBackground backgroundData2 = ItemDataFactory.CreateThemeItemDataBackgroundFromTheme(subBackgroundItems[0]);
-                backgroundTextData = backgroundData2 as MovieStudio.Interop.ItemData.ThemeItemDataBackgroundWithText;
+                MovieStudio.Interop.ItemData.ThemeItemDataBackground subBackgroundData = ItemDataFactory.CreateThemeItemDataBackgroundFromTheme(subBackgroundItems[0]);
+                backgroundTextData = subBackgroundData as MovieStudio.Interop.ItemData.ThemeItemDataBackgroundWithText;
             
                 if (backgroundTextData != null)
                     backgroundTextData.Text = MovieStudio.Interop.Moviestudio.Instance.getBackgroundText(1);
             
-                datas.Add(backgroundData2);
-                starttimes.Add(backgroundData.Duration + pictureData.Duration + backgroundData2.Duration / 2);
+                datas.Add(subBackgroundData);
+                starttimes.Add(backgroundData.Duration + pictureData.Duration + subBackgroundData.Duration / 2);
 
                 if (worker.CancellationPending)
                 {
