@@ -76,8 +76,8 @@ namespace MovieStudio.Controls
             // Filled once with every FontEffect value in declaration order. When effects are
             // unavailable, Init hides the combo box instead of emptying this list.
             m_TextEffectList = new ObservableCollection<TextItemData.FontEffect>();
-            foreach (var item2 in Enum.GetValues(typeof(TextItemData.FontEffect)))
-                m_TextEffectList.Add((TextItemData.FontEffect)item2);
+            foreach (var effect in Enum.GetValues(typeof(TextItemData.FontEffect)))
+                m_TextEffectList.Add((TextItemData.FontEffect)effect);
             notifyPropertyChanged("TextEffectItems");
         }
 
