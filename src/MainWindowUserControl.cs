@@ -416,7 +416,7 @@ namespace MovieStudio
 			m_VideoItemsbridge = new Treeview_FileList_EventBridge(m_FileListBoxVideo);
 			
 			// The bridge relays tree folder selections to the file list.
-			m_FolderTreeControlVideo = new FolderTreeControl(FileSystemTreeviewVideo, (ITreeviewEventListener)m_VideoItemsbridge);
+			m_FolderTreeControlVideo = new FolderTreeControl(FileSystemTreeviewVideo, m_VideoItemsbridge);
             
             m_VideoFolderTreeControlActionHandler = (ITreeviewActionHandler)m_FolderTreeControlVideo;
             

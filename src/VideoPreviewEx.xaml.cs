@@ -450,7 +450,7 @@ namespace MovieStudio
                     this.m_aOverlays[nOverlayIndex].ItemId = i;
                     this.m_aOverlays[nOverlayIndex].Width = rect.w * fFactor;
                     this.m_aOverlays[nOverlayIndex].Height = rect.h * fFactor;                    
-                    this.m_aOverlays[nOverlayIndex].RenderTransform = new TranslateTransform((double)rect.x * fFactor + fXOffset, (double)rect.y * fFactor + fYOffset);
+                    this.m_aOverlays[nOverlayIndex].RenderTransform = new TranslateTransform(rect.x * fFactor + fXOffset, rect.y * fFactor + fYOffset);
                     nOverlayIndex++;
                 }
             }
@@ -795,7 +795,7 @@ namespace MovieStudio
                     itemData.Add(this.m_ClonedItems[i].Clone(false));
                 }
             }
-            double fWidth = (double)this.ActualWidth;
+            double fWidth = this.ActualWidth;
             // The render height is derived from the width using the project aspect ratio. Example:
             // a width of 800 gives a height of 450 for 16:9, or 600 for 4:3.
             double fHeight = fWidth;

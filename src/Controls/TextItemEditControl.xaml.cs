@@ -226,11 +226,10 @@ namespace MovieStudio.Controls
         {
             get
             {
-                // Without an item this reads 6, the slider's minimum. The cast truncates, so a
-                // size of 12.7 reads as 12.
+                // Without an item this reads 6, the slider's minimum.
                 if (m_TextItem != null)
                 {
-                    return (int)m_TextItem.FontSize;
+                    return m_TextItem.FontSize;
                 }
                 return 6;
             }
