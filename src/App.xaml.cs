@@ -242,8 +242,8 @@ namespace MovieStudio
                 return false;
             }
 
-            WindowsMediaPlayerChecker lfController = new WindowsMediaPlayerChecker();
-            int major = lfController.GetMajorVersionNumber();
+            WindowsMediaPlayerChecker mediaPlayerChecker = new WindowsMediaPlayerChecker();
+            int major = mediaPlayerChecker.GetMajorVersionNumber();
             // Media player versions below 10 block startup.
             if (major < 10)
             {
