@@ -59,11 +59,11 @@ namespace MovieStudio
         private IMainWindowModule m_activeModule;
         private Peru.Uri m_currentProjectURI;
         internal MainWindowUserControl m_mainWindowUserControl;
-        public bool bScreenResoultionChecked;
+        public bool bScreenResolutionChecked;
 
         public MainWindow()
         {
-            bScreenResoultionChecked = false;
+            bScreenResolutionChecked = false;
 
             // The static instance is set before InitializeComponent, so code that runs during
             // construction can already use MainWindow.Instance.

@@ -49,9 +49,9 @@ namespace MovieStudio
 		private void CheckVideoResolution()
 		{
 			// Verify min resolution supported ...
-			if (!MainWindow.Instance.bScreenResoultionChecked)
+			if (!MainWindow.Instance.bScreenResolutionChecked)
 			{
-				MainWindow.Instance.bScreenResoultionChecked = true;
+				MainWindow.Instance.bScreenResolutionChecked = true;
 
 				if (!Peru.SystemInformation.CheckAvailableDisplaySize(GlobalDefines.MinimumDisplayWidth, GlobalDefines.MinimumDisplayHeight))
 				{
