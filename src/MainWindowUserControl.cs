@@ -25,7 +25,7 @@ namespace MovieStudio
 	public partial class MainWindowUserControl : MovieStudio.Controls.BaseWizardPage
 	{
 		bool m_bProjectLoaded;
-		bool m_bHasUsavedChanges = false;
+		bool m_bHasUnsavedChanges = false;
 		
 		// now is the time to encapsulate user control hell ...
 		IFolderTreeControl m_FolderTreeControlVideo;
@@ -114,7 +114,7 @@ namespace MovieStudio
 
 				// Building the lists above may have flagged the page as changed, so the flag is
 				// reset once setup is done.
-				m_bHasUsavedChanges = false;
+				m_bHasUnsavedChanges = false;
 
 				// ok, thats nasty, but is nessecary to update the layout >_<
 				this.fadeInGrid.Opacity = 0.01;
@@ -204,7 +204,7 @@ namespace MovieStudio
 
             // Any timeline change marks the project as unsaved, including changes made by undo and
             // redo.
-            m_bHasUsavedChanges = true;
+            m_bHasUnsavedChanges = true;
             
             // if in undo/redo mode, there already is state, so do not touch it!
             if (m_bInUndoRedoAction == false)
@@ -1225,7 +1225,7 @@ namespace MovieStudio
             updateDisplaySettings();
 
             // Reset last, after the change events from adding the items have set the flag.
-            m_bHasUsavedChanges = false;
+            m_bHasUnsavedChanges = false;
         }
 
         internal void SaveProject(out List<ItemData> aItemDatas, out Peru.ValueStore valueStore)
@@ -1239,7 +1239,7 @@ namespace MovieStudio
             aItemDatas = timelinePanel.GetAllItems();
 
 
-            m_bHasUsavedChanges = false;
+            m_bHasUnsavedChanges = false;
         }
 
         public override string WizardTitle
@@ -1253,7 +1253,7 @@ namespace MovieStudio
         }
         public bool HasUnsavedChanges()
         {
-            return m_bHasUsavedChanges;
+            return m_bHasUnsavedChanges;
         }
 
 		internal void StopPreview()
