@@ -24,12 +24,12 @@ namespace MovieStudio.Classes.AccordionItems
         /// item. After deserialization it is null, which firePropertyChanged tolerates.
         /// </summary>
         [NonSerialized]
-        private PropertyChangedEventHandler PropertyChangedEventHandler;
+        private PropertyChangedEventHandler m_propertyChangedHandler;
 
         public event PropertyChangedEventHandler PropertyChanged
         {
-            add { PropertyChangedEventHandler += value; }
-            remove { PropertyChangedEventHandler -= value; }
+            add { m_propertyChangedHandler += value; }
+            remove { m_propertyChangedHandler -= value; }
         }
         #endregion
 
@@ -317,13 +317,13 @@ namespace MovieStudio.Classes.AccordionItems
             {
                 // SelectedOpacity is derived from m_bSelected, so both notifications are raised.
                 m_bSelected = value;
-                if (PropertyChangedEventHandler != null)
+                if (m_propertyChangedHandler != null)
                 {
-                    PropertyChangedEventHandler(
+                    m_propertyChangedHandler(
                         this,
                         new PropertyChangedEventArgs("Selected")
                         );
-                    PropertyChangedEventHandler(
+                    m_propertyChangedHandler(
                         this,
                         new PropertyChangedEventArgs("SelectedOpacity")
                         );
@@ -503,9 +503,9 @@ namespace MovieStudio.Classes.AccordionItems
 
         internal void firePropertyChanged(string name)
         {
-            if (PropertyChangedEventHandler != null)
+            if (m_propertyChangedHandler != null)
             {
-                PropertyChangedEventHandler(this, new PropertyChangedEventArgs(name));
+                m_propertyChangedHandler(this, new PropertyChangedEventArgs(name));
             }
         }
 
