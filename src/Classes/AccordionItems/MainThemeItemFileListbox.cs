@@ -166,21 +166,21 @@ namespace MovieStudio.Classes.AccordionItems
 
         private IThemeXmlBasedPreviewItem createThemeXmlBasedPreviewItem(ThemeXml xml)
         {
-            Object oImgControl = null;
+            Object item = null;
 
             try
             {
                 // The preview item type needs a public constructor taking a ThemeXml. A failure is
                 // logged and yields null.
-                oImgControl = Activator.CreateInstance(m_PreviewItemType, new object[] { xml });
+                item = Activator.CreateInstance(m_PreviewItemType, new object[] { xml });
             }
             catch (Exception ex)
             {
                 log.Exception(ex);
-                oImgControl = null;
+                item = null;
             }
 
-            return oImgControl as IThemeXmlBasedPreviewItem;
+            return item as IThemeXmlBasedPreviewItem;
         }
 
         public void SelectItem(int nIndex, bool bEnsureItemVisible)
