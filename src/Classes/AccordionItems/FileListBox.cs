@@ -483,15 +483,15 @@ namespace MovieStudio.Classes.AccordionItems
                     }
                     else
                     {
-                        m_ListBox.Dispatcher.Invoke(DispatcherPriority.Normal, new Action<IUriBasedPreviewItem>((IUriBasedPreviewItem uriItem2) =>
+                        m_ListBox.Dispatcher.Invoke(DispatcherPriority.Normal, new Action<IUriBasedPreviewItem>((IUriBasedPreviewItem addedItem) =>
                             {
                                 if (w.CancellationPending)
                                 {
                                     return;
                                 }
 
-                                uriItem2.PropertyChanged += new PropertyChangedEventHandler(previewItem_PropertyChanged);
-                                listBoxItems.Add(uriItem2);
+                                addedItem.PropertyChanged += new PropertyChangedEventHandler(previewItem_PropertyChanged);
+                                listBoxItems.Add(addedItem);
                                 if (m_ListBox.Items.Count == 1)
                                 {
                                     SelectItem(0, true);
