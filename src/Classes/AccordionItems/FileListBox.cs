@@ -211,12 +211,12 @@ namespace MovieStudio.Classes.AccordionItems
             // meanwhile.
             foreach (IPreviewItem item in m_ListBox.Dispatcher.Invoke(() => new List<IPreviewItem>(listBoxItems)))
             {
-                IUriBasedPreviewItem videoItem = item as IUriBasedPreviewItem;
+                IUriBasedPreviewItem uriItem = item as IUriBasedPreviewItem;
 
                 // Only the first matching item is removed.
-                if (videoItem != null && videoItem.Uri.Equals(uri))
+                if (uriItem != null && uriItem.Uri.Equals(uri))
                 {
-                    m_ListBox.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => { listBoxItems.Remove(videoItem); }));
+                    m_ListBox.Dispatcher.Invoke(DispatcherPriority.Normal, new Action(() => { listBoxItems.Remove(uriItem); }));
                     break;
                 }
             }
