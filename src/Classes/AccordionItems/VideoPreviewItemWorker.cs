@@ -62,9 +62,9 @@ namespace MovieStudio.Classes.AccordionItems {
                                 
                                 // Fixed 250x250 target at 96 dpi, independent of the source size.
                                 RenderTargetBitmap frameImage = new RenderTargetBitmap(250, 250, 96, 96, System.Windows.Media.PixelFormats.Pbgra32);
-                                Size origSize = new Size(frameImage.PixelWidth * fRatio, frameImage.PixelHeight);
-                                img.Measure(origSize);
-                                img.Arrange(new Rect(origSize));
+                                Size layoutSize = new Size(frameImage.PixelWidth * fRatio, frameImage.PixelHeight);
+                                img.Measure(layoutSize);
+                                img.Arrange(new Rect(layoutSize));
                                 frameImage.Render(img);
 
                                 data.PreviewImage = frameImage;
