@@ -1,4 +1,4 @@
-// Tests of the disc checks before burning (job 38, AdavHandler) and of the burner's start and stop (gate G7).
+// Tests of the disc checks before burning (AdavHandler) and of the burner's start and stop.
 using System.Linq;
 using Adav2.Interop;
 using Adav2.Interop.Types;

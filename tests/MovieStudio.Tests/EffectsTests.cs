@@ -1,4 +1,4 @@
-// Tests of the effect lists read from the shipped data/effects: video filters by feature mask (job 27) and transition names and icons (job 21).
+// Tests of the effect lists read from the shipped data/effects: video filters by feature mask and transition names and icons.
 using System.Collections.Generic;
 using MovieStudio.Controls;
 using MovieStudio.Interop;
@@ -16,7 +16,7 @@ namespace MovieStudio.Tests
             return provider;
         }
 
-        // Job 27: the effects editor lists each shader filter under its feature bit; the built-in
+        // The effects editor lists each shader filter under its feature bit; the built-in
         // effects (normalize, speed, volume, rotation, flip) are available without a shader.
         [Fact]
         public void EachFeatureBitGetsItsShaderAndBuiltInsHaveNone()
@@ -58,7 +58,7 @@ namespace MovieStudio.Tests
             Assert.Null(provider.GetEffectShaderUri(nFeature));
         }
 
-        // Job 21: a transition on the timeline (also one read back from a project) finds its name
+        // A transition on the timeline (also one read back from a project) finds its name
         // and icon by its relative effect URI; a filter is no transition.
         [Fact]
         public void TransitionIsFoundByItsRelativeUri()

@@ -1,4 +1,4 @@
-// Tests of trimming a timeline item by dragging its edge (job 23, ItemResizer) and of splitting a video or picture (job 25, ItemSplitter).
+// Tests of trimming a timeline item by dragging its edge (ItemResizer) and of splitting a video or picture (ItemSplitter).
 using MovieStudio.Classes.ItemProcessor;
 using MovieStudio.Classes.TimelineBridges.ItemProcessor;
 using MovieStudio.Interop.ItemData;

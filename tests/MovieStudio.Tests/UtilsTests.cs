@@ -1,5 +1,5 @@
-// Tests of utils: the output file name (job 36), time texts (jobs 30, 45), the output settings of a project without videos (job 20)
-// and the file dialog filters (jobs 10, 11, 41).
+// Tests of utils: the output file name, time texts, the output settings of a project without videos
+// and the file dialog filters.
 using MovieStudio.Classes;
 using MovieStudio.Classes.AccordionItems;
 using MovieStudio.Interop;
@@ -9,7 +9,7 @@ namespace MovieStudio.Tests
 {
     public class UtilsTests
     {
-        // Job 36: the output page names the file utils.GetFilename(name, profile extension, 0).
+        // The output page names the file utils.GetFilename(name, profile extension, 0).
         [Theory]
         [InlineData("My movie", "mp4", 0, "My movie.mp4")]
         [InlineData("My movie.mp4", ".mp4", 0, "My movie.mp4")]
@@ -20,7 +20,7 @@ namespace MovieStudio.Tests
             Assert.Equal(sExpected, utils.GetFilename(sName, sExtension, nCounter));
         }
 
-        // Jobs 30 and 45: the timeline ruler and the cut summary show times as HH:MM:SS,mmm.
+        // The timeline ruler and the cut summary show times as HH:MM:SS,mmm.
         [Theory]
         [InlineData(3725.5, "01:02:05,500")]
         [InlineData(0.9999, "00:00:00,999")]
@@ -29,7 +29,7 @@ namespace MovieStudio.Tests
             Assert.Equal(sExpected, utils.FormatTimeString(fTime));
         }
 
-        // Job 20: a timeline without video clips gets PAL 16:9 at 1/25 and no size limit.
+        // A timeline without video clips gets PAL 16:9 at 1/25 and no size limit.
         [Fact]
         public void ProjectWithoutVideosGetsPalWidescreenDefaults()
         {
@@ -43,14 +43,14 @@ namespace MovieStudio.Tests
             Assert.Equal(int.MaxValue, settings.MaxVideoHeight);
         }
 
-        // Jobs 10 and 11: the load and save dialogs offer the project extension.
+        // The load and save dialogs offer the project extension.
         [Fact]
         public void ProjectFilterOffersTheProjectExtension()
         {
             Assert.EndsWith("|*.msproj", utils.GetFilterStringForProject());
         }
 
-        // Job 41: the Add dialog first offers all extensions of the asked types together, then one filter each.
+        // The Add dialog first offers all extensions of the asked types together, then one filter each.
         [Fact]
         public void FileTypeFilterListsAllExtensionsThenEachOne()
         {
