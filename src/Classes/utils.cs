@@ -862,7 +862,7 @@ namespace MovieStudio.Classes
             }
         }
 
-        internal static string OverlayTypeToA(OverlayPreviewItem.OverlayType type)
+        internal static string OverlayTypeToString(OverlayPreviewItem.OverlayType type)
         {
             switch (type)
             {

@@ -37,7 +37,7 @@ namespace MovieStudio.Classes.AccordionItems
         {
             m_bSelected = false;
             m_sDefaultText = Lang._("MovieStudio.OverlayPreviewItem.Defaulttext", "Please enter your text.");
-            m_sLabel = utils.OverlayTypeToA(type);
+            m_sLabel = utils.OverlayTypeToString(type);
             m_Type = type;
         }
 
