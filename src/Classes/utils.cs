@@ -731,7 +731,7 @@ namespace MovieStudio.Classes
             }
 
             // Allow the textbox handle all input keys
-            bool bIsAllowedCommandFooter = ((Keyboard.Modifiers != ModifierKeys.None) &&
+            bool bIsAllowedCommandKey = ((Keyboard.Modifiers != ModifierKeys.None) &&
                                       (Keyboard.Modifiers != ModifierKeys.Shift)) ||
                           (e.Key == Key.Back || e.Key == Key.Delete ||
                               e.Key == Key.Insert || e.Key == Key.Down ||
@@ -745,7 +745,7 @@ namespace MovieStudio.Classes
            
             // A key is suppressed only when it is neither a command key nor a digit or decimal
             // key.
-            e.Handled = (!bIsAllowedCommandFooter && !bIsDigitkey && !bIsDigitkeyFromNumblock);
+            e.Handled = (!bIsAllowedCommandKey && !bIsDigitkey && !bIsDigitkeyFromNumblock);
         }
 
 
