@@ -70,7 +70,7 @@ namespace MovieStudio.Classes
         public BitmapSource SkipXFrames(int nFrameCount, bool preview, out double fFrameTime)
         {
             double fOneFrameTime = ((double)m_VideoSource.FrameRateNum) / ((double)m_VideoSource.FrameRateDen);
-            double fHF = fOneFrameTime / 2d;
+            double fHalfFrameTime = fOneFrameTime / 2d;
 
             double fSkip = ((double)nFrameCount) * fOneFrameTime;
             double fCalcTime = m_fTime + fSkip;
@@ -83,7 +83,7 @@ namespace MovieStudio.Classes
                 VideoPicture pic = m_VideoSource.getNextPicture(preview);
                 // Pictures earlier than the target by more than half a frame step are disposed and
                 // skipped.
-                while (pic != null && fCalcTime - pic.FrameTime > fHF)
+                while (pic != null && fCalcTime - pic.FrameTime > fHalfFrameTime)
                 {
                     pic.Dispose(); pic = null;
                     pic = m_VideoSource.getNextPicture(preview);
@@ -106,7 +106,7 @@ namespace MovieStudio.Classes
                 SkipToTime(fCalcTime - fOneFrameTime * 2d);
 
                 VideoPicture pic = m_VideoSource.getNextPicture(preview);
-                while (pic != null && fCalcTime - pic.FrameTime > fHF)
+                while (pic != null && fCalcTime - pic.FrameTime > fHalfFrameTime)
                 {
                     pic.Dispose(); pic = null;
                     pic = m_VideoSource.getNextPicture(preview);
