@@ -190,18 +190,18 @@ namespace MovieStudio.Classes
                 BitmapSource previewImageSource = progress.Picture.CreateBitmapSource();
 #pragma warning restore 612, 618
                 progress.Picture.Dispose();
-                double fProgressPercent = 0;
+                double fProgress = 0;
                 // m_bShouldBurn is always true here, so encoding fills 0 to 0.7 and 0.5 reports
                 // 0.35.
                 if (m_bShouldBurn == true)
                 {
-                    fProgressPercent = progress.Progress * 0.70;
+                    fProgress = progress.Progress * 0.70;
                 }
                 else
                 {
-                    fProgressPercent = progress.Progress * 0.90;
+                    fProgress = progress.Progress * 0.90;
                 }
-                return VideoEncoderCallback(this, previewImageSource, fProgressPercent);
+                return VideoEncoderCallback(this, previewImageSource, fProgress);
             }
             return true;
         }
