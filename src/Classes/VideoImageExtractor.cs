@@ -72,7 +72,7 @@ namespace MovieStudio.Classes
             double fOneFrameTime = ((double)m_VideoSource.FrameRateNum) / ((double)m_VideoSource.FrameRateDen);
             double fHalfFrameTime = fOneFrameTime / 2d;
 
-            double fSkip = ((double)nFrameCount) * fOneFrameTime;
+            double fSkip = nFrameCount * fOneFrameTime;
             double fCalcTime = m_fTime + fSkip;
 
             // A forward skip of less than 30 decodes onward from the current position. A zero,

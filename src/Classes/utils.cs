@@ -301,8 +301,8 @@ namespace MovieStudio.Classes
 
         public static System.Drawing.Color MovieStudioColorToSystemDrawingColor(MovieStudioColor col)
         {
-            Color c = Color.FromArgb((int) ((byte) (col.a*255)), (int) ((byte) (col.r*255)), (int) ((byte) (col.g*255)),
-                                     (int) ((byte) (col.b*255)));
+            Color c = Color.FromArgb((byte) (col.a*255), (byte) (col.r*255), (byte) (col.g*255),
+                                     (byte) (col.b*255));
             return c;
         }
 
