@@ -284,8 +284,7 @@ namespace MovieStudio.Classes
         {
             // The components are expected in 0..1 and are scaled to bytes by truncation. For
             // example, 0.5 gives 127, not 128.
-            System.Windows.Media.Color c = System.Windows.Media.Color.FromArgb((byte) (col.a*255),(byte) (col.r*255),(byte) (col.g*255),(byte) (col.b*255));
-            return c;
+            return System.Windows.Media.Color.FromArgb((byte) (col.a*255),(byte) (col.r*255),(byte) (col.g*255),(byte) (col.b*255));
         }
 
         public static System.Windows.Media.Color MovieStudioColorToWindowsMediaDrawingColor(MovieStudioColor col)
@@ -301,9 +300,8 @@ namespace MovieStudio.Classes
 
         public static System.Drawing.Color MovieStudioColorToSystemDrawingColor(MovieStudioColor col)
         {
-            Color c = Color.FromArgb((byte) (col.a*255), (byte) (col.r*255), (byte) (col.g*255),
-                                     (byte) (col.b*255));
-            return c;
+            return Color.FromArgb((byte) (col.a*255), (byte) (col.r*255), (byte) (col.g*255),
+                                  (byte) (col.b*255));
         }
 
         public static MovieStudioColor SystemColorToMovieStudioColor(System.Windows.Media.Color col)
@@ -650,8 +648,7 @@ namespace MovieStudio.Classes
                 }
             }
 
-            string ret = b.ToString();
-            return ret;
+            return b.ToString();
         }
 
         /// <summary>
