@@ -49,7 +49,7 @@ namespace MovieStudio.Classes
             double fAvgFps = 0;
             int nCount = 0;
             int w = 0, h = 0;
-            double ta;
+            double fPixelAspectWidthFactor;
             foreach (VideoPreviewItem data in datas)
             {
                 if (data == null)
@@ -58,8 +58,8 @@ namespace MovieStudio.Classes
                 // PixelAspectNum/PixelAspectDen, the picture's display aspect (16/9 for a 16:9
                 // clip), so the average is over the display aspects. A zero Width, Height or
                 // PixelAspectDen makes it infinite or NaN.
-                ta = (double)(data.PixelAspectNum*data.Height)/(double)(data.PixelAspectDen*data.Width);
-                fAvgSampleAspect += (data.Width*ta)/(data.Height);
+                fPixelAspectWidthFactor = (double)(data.PixelAspectNum*data.Height)/(double)(data.PixelAspectDen*data.Width);
+                fAvgSampleAspect += (data.Width*fPixelAspectWidthFactor)/(data.Height);
                 // The item rate is taken as FrameRateNum/FrameRateDen, the same num/den form as
                 // the candidate table below, so the two can be compared directly.
                 fAvgFps += (double) data.FrameRateNum/data.FrameRateDen;
