@@ -310,9 +310,9 @@ namespace MovieStudio.Classes.TimelineBridges
         {
             // True here means nothing changed: the same timestamp, and the same number of items as
             // the last call.
-            Boolean bItemCountChanged = (m_fLastTimeStamp == fTimeStamp) && (items.Count == m_LastItems.Count);
+            Boolean bItemsUnchanged = (m_fLastTimeStamp == fTimeStamp) && (items.Count == m_LastItems.Count);
 
-            if (bItemCountChanged)
+            if (bItemsUnchanged)
             {
                 // With equal counts, finding every current id in the cached set shows that the
                 // item set is the same.
@@ -320,13 +320,13 @@ namespace MovieStudio.Classes.TimelineBridges
                 {
                     if (!m_LastItems.ContainsKey(data.UniqueId))
                     {
-                        bItemCountChanged = false;
+                        bItemsUnchanged = false;
                         break;
                     }
                 }
             }
 
-            if (bItemCountChanged) // nothing changed, nothings to do...
+            if (bItemsUnchanged) // nothing changed, nothings to do...
                 return;
 
             m_LastItems.Clear();
