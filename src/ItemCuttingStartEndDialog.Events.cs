@@ -202,12 +202,12 @@ namespace MovieStudio
     /// </summary>
     void HandleUpdateTimes(double fTime)
     {
-      int nFrames = (int)System.Math.Truncate(fTime);
-      edFrame.Text  = ((int)((fTime - nFrames) * 1000)).ToString();
-      edHour.Text   = (nFrames / 3600).ToString();
-      nFrames %= (3600);
-      edMinute.Text = (nFrames / 60).ToString();
-      edSecond.Text = (nFrames % 60).ToString();
+      int nFullSeconds = (int)System.Math.Truncate(fTime);
+      edFrame.Text  = ((int)((fTime - nFullSeconds) * 1000)).ToString();
+      edHour.Text   = (nFullSeconds / 3600).ToString();
+      nFullSeconds %= (3600);
+      edMinute.Text = (nFullSeconds / 60).ToString();
+      edSecond.Text = (nFullSeconds % 60).ToString();
     }
 
     void cuttingTimelinePanel_OnSkipToTime(double fTime)
