@@ -678,18 +678,18 @@ public partial class TimelinePanel : UserControl, ICursorHandlingProvider, INoti
         innerTimePanel.SetOffset(fViewportTest);
 
 
-        double fTemp2;
+        double fCursorPos;
 
         lock (m_PositionLock)
         {
-            fTemp2 = m_fCursorPosition;
+            fCursorPos = m_fCursorPosition;
         }
 
-        fTemp2 = fTemp2 * fScale;
-        fTemp2 = fTemp2 - fViewportTest;
+        fCursorPos = fCursorPos * fScale;
+        fCursorPos = fCursorPos - fViewportTest;
 
-        positionControl.RenderTransform = new TranslateTransform(fTemp2 - (positionControl.DesiredSize.Width / 2), 0);
-        positionControl.Visibility = (fTemp2 < 0) ? Visibility.Hidden : Visibility.Visible;
+        positionControl.RenderTransform = new TranslateTransform(fCursorPos - (positionControl.DesiredSize.Width / 2), 0);
+        positionControl.Visibility = (fCursorPos < 0) ? Visibility.Hidden : Visibility.Visible;
     }
 
     /// <summary>
