@@ -668,14 +668,14 @@ public partial class TimelinePanel : UserControl, ICursorHandlingProvider, INoti
         double fTemp = m_DragDropPanel.TimeToScreenPos(m_fWorldCenterOfZoom);
         double fScreenCenter = innerScrollViewer.ViewportWidth / 2;
 
-        double fViewportTest = fTemp - fScreenCenter;
-        innerScrollViewer.ScrollToHorizontalOffset(fViewportTest);
+        double fViewportOffset = fTemp - fScreenCenter;
+        innerScrollViewer.ScrollToHorizontalOffset(fViewportOffset);
         // UpdateLayout applies the scroll now, so HorizontalOffset returns the clamped offset the
         // ruler and playhead must use, not the requested one.
         innerScrollViewer.UpdateLayout();
 
-        fViewportTest = innerScrollViewer.HorizontalOffset;
-        innerTimePanel.SetOffset(fViewportTest);
+        fViewportOffset = innerScrollViewer.HorizontalOffset;
+        innerTimePanel.SetOffset(fViewportOffset);
 
 
         double fCursorPos;
@@ -686,7 +686,7 @@ public partial class TimelinePanel : UserControl, ICursorHandlingProvider, INoti
         }
 
         fCursorPos = fCursorPos * fScale;
-        fCursorPos = fCursorPos - fViewportTest;
+        fCursorPos = fCursorPos - fViewportOffset;
 
         positionControl.RenderTransform = new TranslateTransform(fCursorPos - (positionControl.DesiredSize.Width / 2), 0);
         positionControl.Visibility = (fCursorPos < 0) ? Visibility.Hidden : Visibility.Visible;
