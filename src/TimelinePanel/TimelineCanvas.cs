@@ -101,11 +101,11 @@ namespace MovieStudio.TimelinePanel
                 return;
             }
 
-            double w2 = ActualWidth;
-            double h2 = ActualHeight;
+            double width = ActualWidth;
+            double height = ActualHeight;
 
             // A zero-width canvas draws nothing.
-            if (w2 > 0)
+            if (width > 0)
             {
                 // Text is formatted as en-us when no language is active.
                 String currentLangId = "en-us";
@@ -132,7 +132,7 @@ namespace MovieStudio.TimelinePanel
                 int i = 0;
                 // x is recomputed from start instead of accumulated, so rounding error does not
                 // build up across ticks.
-                for (double x = start; x <= w2; x = (start + (stepWidth * i)))
+                for (double x = start; x <= width; x = (start + (stepWidth * i)))
                 {
                     // Each tick gets vertical guidelines for the bright line and for its shadow
                     // half a pixel to the left; popped at the end of the iteration.
@@ -156,10 +156,10 @@ namespace MovieStudio.TimelinePanel
                         // Dark text is drawn one pixel left and up first, then bright text over
                         // it, giving a shadow.
                         FormattedText ftext = Classes.utils.createTextObject(sText, currentLangId, 8, darkPen.Brush);
-                        dc.DrawText(ftext, new Point(x - ftext.Width / 2 - 1, h2 - ftext.Height - 3 - 1));
+                        dc.DrawText(ftext, new Point(x - ftext.Width / 2 - 1, height - ftext.Height - 3 - 1));
 
                         FormattedText ftext2 = Classes.utils.createTextObject(sText, currentLangId, 8, renderPen.Brush);
-                        dc.DrawText(ftext2, new Point(x - ftext.Width / 2 - 0, h2 - ftext.Height - 3 - 0));
+                        dc.DrawText(ftext2, new Point(x - ftext.Width / 2 - 0, height - ftext.Height - 3 - 0));
                     }
                     else
                     {
