@@ -34,7 +34,7 @@ namespace MovieStudio
             m_data.URI = effectXml.GetEffectUriRelative();
             m_iconURI = effectXml.GetIconURIForSize(96);
             m_sName = Ash_Lang2.AshLangManager.GetLocalString(effectXml.GetTextID(), effectXml.GetDefaultText());        
-            ((ItemData)m_data).Duration = fDuration;    
+            m_data.Duration = fDuration;    
 
             Height = GlobalDefines.timeline_transitionitem_height;
 

@@ -206,7 +206,7 @@ public partial class TimelinePanel : UserControl, ICursorHandlingProvider, INoti
         m_DragDropPanel = new InnerDragDropPanel(innerScrollViewer, this);
         m_DragDropPanel.Background = (System.Windows.Media.Brush)this.TryFindResource("AdvCuttingTimelinePanelItemPanelBackgroundBrush");
         m_DragDropPanel.OnItemOrganizedHandler += m_DragDropPanel_OnOrganizeItem;
-        m_DragDropPanel.Height = (double)Classes.GlobalDefines.timeline_height;
+        m_DragDropPanel.Height = Classes.GlobalDefines.timeline_height;
 
         m_DragDropPanel.OnItemAction += m_DragDropPanel_OnItemAction;
 

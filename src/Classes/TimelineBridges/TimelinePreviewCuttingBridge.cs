@@ -210,7 +210,7 @@ namespace MovieStudio.Classes.TimelineBridges
             m_Preview.Stop();
             // Parks the preview at the last position the timer tick reported or a seek set, offset
             // by the item's VideoStartTime.
-            m_Preview.SkipToTime(m_fCurrentTimestamp + (double)m_Item.VideoStartTime);
+            m_Preview.SkipToTime(m_fCurrentTimestamp + m_Item.VideoStartTime);
 
             UpdateButtonStates();
         }
@@ -241,7 +241,7 @@ namespace MovieStudio.Classes.TimelineBridges
             {
                 // The item's start offset is removed before mapping back to the timeline's uncut
                 // position.
-                double fPlayTime = m_Preview.GetPlayTime() - (double)m_Item.VideoStartTime;
+                double fPlayTime = m_Preview.GetPlayTime() - m_Item.VideoStartTime;
                 fPlayTime = CuttedPositionToUncuttedPosition(fPlayTime); 
                 m_Timeline.SetCursorPosition(fPlayTime, false);
                 m_fCurrentTimestamp = fPlayTime; 
@@ -256,7 +256,7 @@ namespace MovieStudio.Classes.TimelineBridges
             // Seeking stops cursor polling; the timer runs again only on the next Play.
             m_Timer.Stop();
             m_fCurrentTimestamp = fTimeStamp;
-            m_Preview.SkipToTime(fTimeStamp + (double)m_Item.VideoStartTime);
+            m_Preview.SkipToTime(fTimeStamp + m_Item.VideoStartTime);
             UpdateButtonStates();
         }
     }

@@ -46,7 +46,7 @@ namespace MovieStudio.Classes.TransferItems
                 // picture. Any other URI-based item that is not a video is treated as audio.
                 if (uriItem is VideoPreviewItem)
                 {
-                    if (MainWindow.Instance.GuessCanHandleFile(((VideoPreviewItem)uriItem).Uri, new Filetypes[] { Filetypes.Image }))
+                    if (MainWindow.Instance.GuessCanHandleFile(uriItem.Uri, new Filetypes[] { Filetypes.Image }))
                     {
                         return new PictureItemTransferObject(uriItem.Uri, uriItem.Duration);
                     }

@@ -109,7 +109,7 @@ namespace MovieStudio.TimelineControls.Classes
                                     // caches nor delivers frames.
                                     if (!this.Aborted)
                                     {
-                                        VideoPreviewItemCache.Instance.CacheShortTermItem(m_data.VideoItemData.URI, bmp, (double)timestamp);
+                                        VideoPreviewItemCache.Instance.CacheShortTermItem(m_data.VideoItemData.URI, bmp, timestamp);
                                         m_data.PutTimestampedImage(timestamp, bmp);
                                     }
                                 }
