@@ -61,8 +61,7 @@ namespace MovieStudio
                 try
                 {
                     ThemeXml themeXml = new ThemeXml(uri);
-                    ThemeItem themeItem = themeXml.GetThemeItem(nId);
-                    m_themeItem = themeItem;
+                    m_themeItem = themeXml.GetThemeItem(nId);
                 }
                 catch (Exception e)
                 {

@@ -115,8 +115,7 @@ namespace MovieStudio
                 try
                 {
                     ThemeXml themeXml = new ThemeXml(uri);
-                    ThemeItem themeItem = themeXml.GetThemeItem(nIndex);
-                    m_themeItem = themeItem;
+                    m_themeItem = themeXml.GetThemeItem(nIndex);
                 }
                 catch (Exception ex)
                 {

@@ -81,10 +81,8 @@ namespace MovieStudio.TimelineControls.Classes
                             videoSource.Open();
                         }
 
-                        foreach (double d in timestamps)
+                        foreach (double timestamp in timestamps)
                         {
-                            double timestamp = d;
-
                             videoSource.SkipToTime(timestamp);
 
                             // The timestamps are ascending, so once a seek hits EOF every later
