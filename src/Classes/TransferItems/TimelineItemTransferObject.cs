@@ -14,11 +14,11 @@ namespace MovieStudio.Classes.TransferItems
         {
             m_DraggedObject   = item;
             m_nFilterValue    = 0;
-            if((m_DraggedObject.FilterValue & 2) > 0) 
+            if((m_DraggedObject.FilterValue & TimelineBaseItem.FilterChainedItemData) > 0) 
                 m_nFilterValue += FilterChainedTransferredObject;
             if (m_DraggedObject.Data is TransitionItemData)
                 m_nFilterValue += FilterTransitionTransferredObject;
-            if ((m_DraggedObject.FilterValue & 4) > 0) 
+            if ((m_DraggedObject.FilterValue & TimelineBaseItem.FilterReferenceItemData) > 0) 
                 m_nFilterValue += FilterFloatingTransferredObject;
 
         }
