@@ -1262,7 +1262,7 @@ namespace MovieStudio.TimelinePanel
         {
             get { return (double)GetValue(ScaleProperty); }
             // Scale is kept within 0.1 to 60 and always changes through an animation.
-            set { SetScaleAnimation(Math.Min(60, Math.Max(0.1, value))); }
+            set { SetScaleAnimation(Math.Min(GlobalDefines.MaxPanelScaleValue, Math.Max(GlobalDefines.MinPanelScaleValue, value))); }
         }
 
         public void SetScaleAnimation(double fTargetScale)
