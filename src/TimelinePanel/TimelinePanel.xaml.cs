@@ -443,7 +443,7 @@ public partial class TimelinePanel : UserControl, ICursorHandlingProvider, INoti
             {
 
 
-                TimelineBaseItem topitem = m_DragDropPanel.GetTopMostTimeLineItemAtPoint(e.GetPosition(m_DragDropPanel), 1);
+                TimelineBaseItem topitem = m_DragDropPanel.GetTopMostTimeLineItemAtPoint(e.GetPosition(m_DragDropPanel), TimelineBaseItem.FilterBaseItem);
 
                 
                 if (topitem == null)
@@ -459,7 +459,7 @@ public partial class TimelinePanel : UserControl, ICursorHandlingProvider, INoti
             }
             else if (ptMousePosition.Y < 0 && ptMousePosition.Y >= -innerTimePanel.Height && ptMousePosition.X >= 0)
             {
-                TimelineBaseItem topitem = m_DragDropPanel.GetTopMostTimeLineItemAtXPos(e.GetPosition(m_DragDropPanel).X, 1);
+                TimelineBaseItem topitem = m_DragDropPanel.GetTopMostTimeLineItemAtXPos(e.GetPosition(m_DragDropPanel).X, TimelineBaseItem.FilterBaseItem);
 
                 m_DragDropPanel.ForceSingleItemSelection(topitem, true);
                 lock (m_PositionLock)
@@ -477,7 +477,7 @@ public partial class TimelinePanel : UserControl, ICursorHandlingProvider, INoti
 
             if (ptMousePosition.Y >= 0 && ptMousePosition.Y <= innerScrollViewer.ViewportHeight && ptMousePosition.X >= 0 && ptMousePosition.X < innerScrollViewer.HorizontalOffset + innerScrollViewer.ViewportWidth)
             {
-                TimelineBaseItem topitem = m_DragDropPanel.GetTopMostTimeLineItemAtXPos(e.GetPosition(m_DragDropPanel).X, 1);
+                TimelineBaseItem topitem = m_DragDropPanel.GetTopMostTimeLineItemAtXPos(e.GetPosition(m_DragDropPanel).X, TimelineBaseItem.FilterBaseItem);
 
 
                 m_DragDropPanel.ForceSingleItemSelection(topitem, true);
@@ -493,7 +493,7 @@ public partial class TimelinePanel : UserControl, ICursorHandlingProvider, INoti
                 // still somewhere else
                 if (m_fLastCursorPosition >= 0)
                 {
-                    TimelineBaseItem topitem = m_DragDropPanel.GetTopMostTimeLineItemAtXPos(m_fLastCursorPosition, 1);
+                    TimelineBaseItem topitem = m_DragDropPanel.GetTopMostTimeLineItemAtXPos(m_fLastCursorPosition, TimelineBaseItem.FilterBaseItem);
 
                     m_DragDropPanel.ForceSingleItemSelection(topitem, true);
 
@@ -547,7 +547,7 @@ public partial class TimelinePanel : UserControl, ICursorHandlingProvider, INoti
     {
         innerTimePanel.SetOffset(innerScrollViewer.HorizontalOffset);
 
-        bool bAtLeastOneItem = m_DragDropPanel.IsAnyItemAtPos(e.GetPosition(m_DragDropPanel), 1);
+        bool bAtLeastOneItem = m_DragDropPanel.IsAnyItemAtPos(e.GetPosition(m_DragDropPanel), TimelineBaseItem.FilterBaseItem);
         mouseControl.Visibility = (bAtLeastOneItem || m_bInCursorEditing) ? Visibility.Hidden : Visibility.Visible;
 
         // While dragging, only the stored time changes. Listeners are notified on mouse up, not on

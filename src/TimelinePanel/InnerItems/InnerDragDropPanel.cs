@@ -412,7 +412,7 @@ namespace MovieStudio.TimelinePanel.InnerItems
 			//ok, we check is this position is possible
 			screenPos.X = Math.Min(Math.Max(screenPos.X, 0), TimeToScreenPos(GetTotalDuration()));
 
-			TimelineBaseItem overItem = GetTopMostTimeLineItemAtXPos(screenPos.X, 8);
+			TimelineBaseItem overItem = GetTopMostTimeLineItemAtXPos(screenPos.X, TimelineBaseItem.FilterChainedVideoPictureItemData);
 			if (overItem != null)
 			{
 				// A copy is taken before the data is changed, so that an internal move that gets
@@ -832,7 +832,7 @@ namespace MovieStudio.TimelinePanel.InnerItems
 			if (sender is InnerDragDropPanel)
 			{
 				Point actPos = e.GetPosition((InnerDragDropPanel)sender);
-				m_ItemsAtMousePos = GetTimeLineItemsAtPoint(actPos, 1);
+				m_ItemsAtMousePos = GetTimeLineItemsAtPoint(actPos, TimelineBaseItem.FilterBaseItem);
 				CheckForActualItemAction(e);
 				if (m_bIsMouseDown)
 				{
@@ -1124,7 +1124,7 @@ namespace MovieStudio.TimelinePanel.InnerItems
 					}
 					else
 					{
-						TimelineBaseItem itemAtMousePos = GetTopMostTimeLineItemAtXPos(e.GetPosition((InnerDragDropPanel)sender).X, 1);
+						TimelineBaseItem itemAtMousePos = GetTopMostTimeLineItemAtXPos(e.GetPosition((InnerDragDropPanel)sender).X, TimelineBaseItem.FilterBaseItem);
 						ForceSingleItemSelection(itemAtMousePos, true); //just to clean up
 					}
 				}
@@ -1381,7 +1381,7 @@ namespace MovieStudio.TimelinePanel.InnerItems
 				return;
 			}
 			log.Info("adding item to timeline position: " + fCursorPosition.ToString());
-			var overItem = GetTopMostTimeLineItemAtXPos(TimeToScreenPos( fCursorPosition), 8);
+			var overItem = GetTopMostTimeLineItemAtXPos(TimeToScreenPos( fCursorPosition), TimelineBaseItem.FilterChainedVideoPictureItemData);
 
 			//If this item has floating capabiliy, no other items are avaiable at this moment (empty video track)
 			if (((item.FilterValue & ITEM_FLOATING) > 0) && (overItem == null))

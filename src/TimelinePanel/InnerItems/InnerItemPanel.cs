@@ -779,7 +779,7 @@ namespace MovieStudio.TimelinePanel.InnerItems
             this.UpdateLayout();
             // UpdateLayout first, so the hit test sees current arrangement. Filter 1 restricts the
             // results to items with that bit set.
-            List<TimelineBaseItem> tlItems = GetTimeLineItemsAtXRange(this.TimeToScreenPos(fTimestamp), SEARCH_DELTA, 1);
+            List<TimelineBaseItem> tlItems = GetTimeLineItemsAtXRange(this.TimeToScreenPos(fTimestamp), SEARCH_DELTA, TimelineBaseItem.FilterBaseItem);
 
             List<ItemData> dataList = new List<ItemData>();
             for (int i = 0; i < tlItems.Count; i++)
