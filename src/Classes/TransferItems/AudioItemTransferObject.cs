@@ -11,7 +11,7 @@ namespace MovieStudio.Classes.TransferItems
             : base()
         {
             // Filter value 2, the same as non-intro theme items; intro themes use 1.
-            m_nFilterValue = 2;
+            m_nFilterValue = FilterFloatingTransferredObject;
             m_AudioUri = uri;
             m_fDuration = duration;
         }

@@ -19,7 +19,7 @@ namespace MovieStudio.Classes.TransferItems
             // type gets -1.
             m_fDuration = m_EffectXml.GetEffectType == EffectXml.EffectType.et_Transition ? GlobalDefines.DefaultTransitionItemLength : -1;
             // The inherited filter value is 5 for transitions and 2 for every other effect type.
-            m_nFilterValue = m_EffectXml.GetEffectType == EffectXml.EffectType.et_Transition ? 5 : 2;
+            m_nFilterValue = m_EffectXml.GetEffectType == EffectXml.EffectType.et_Transition ? FilterChainedTransferredObject + FilterTransitionTransferredObject : FilterFloatingTransferredObject;
         }
 
         public double Duration

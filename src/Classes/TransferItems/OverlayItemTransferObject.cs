@@ -22,7 +22,7 @@ namespace MovieStudio.Classes.TransferItems
             m_fDuration = fDuration;
             m_sText = sText;
             // Sets the inherited filter value to 2 for every overlay transfer, whatever its type.
-            m_nFilterValue = 2;
+            m_nFilterValue = FilterFloatingTransferredObject;
             mType = Type;
         }
 

@@ -19,7 +19,7 @@ namespace MovieStudio.Classes.TransferItems
         /// </summary>
         public PictureItemTransferObject(Peru.Uri uri, double duration)
         {
-            m_nFilterValue = 1;
+            m_nFilterValue = FilterChainedTransferredObject;
             m_PictureUri = uri;
             m_fDuration = duration;
         }

@@ -14,10 +14,10 @@ namespace MovieStudio.Classes.TransferItems
             switch(m_ThemeItem.ThemeType)
             {
                 case ThemeItem.ThemeTypeEnum.BACKGROUND:
-                    m_nFilterValue = 1;
+                    m_nFilterValue = FilterChainedTransferredObject;
                     break;
                 default:
-                    m_nFilterValue = 2;
+                    m_nFilterValue = FilterFloatingTransferredObject;
                     break;
             }
             // Copied once; later changes to the item's DefaultDuration are not reflected.

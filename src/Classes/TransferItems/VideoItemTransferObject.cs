@@ -13,7 +13,7 @@ namespace MovieStudio.Classes.TransferItems
 
         public VideoItemTransferObject(VideoPreviewItem item)
         {
-            m_nFilterValue = 1;
+            m_nFilterValue = FilterChainedTransferredObject;
             m_item = item;
         }
 
