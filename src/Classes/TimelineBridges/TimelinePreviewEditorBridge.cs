@@ -243,7 +243,7 @@ namespace MovieStudio.Classes.TimelineBridges
         /// </summary>
         private void Play(double fTimeStamp)
         {
-            m_fLastTimeStamp = 0.0d - 1.0d;
+            m_fLastTimeStamp = -1.0d;
 
             // On an empty timeline nothing plays and the timer stays off; only the button states
             // are refreshed.
