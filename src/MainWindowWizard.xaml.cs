@@ -62,14 +62,9 @@ namespace MovieStudio
             WizardTitle wizardTitle = new WizardTitle();
             this.m_wizard.Title = wizardTitle;
 
-            // The flag blocks repeated subscriptions to these three events.
-            if (!m_bHandlersRegistered)
-            {
-                this.m_wizard.HelpClick += this.wizard_HelpClick;
-                this.m_wizard.FinishClick += this.wizard_FinishClick;
-                this.m_wizard.AbortClick += this.wizard_AbortClick;
-            }
-            this.m_bHandlersRegistered = true;
+            this.m_wizard.HelpClick += this.wizard_HelpClick;
+            this.m_wizard.FinishClick += this.wizard_FinishClick;
+            this.m_wizard.AbortClick += this.wizard_AbortClick;
 
             m_mainWindowUserControl.Wizard = m_wizard;
 
@@ -223,8 +218,6 @@ namespace MovieStudio
         #endregion
 
         #region Member variables
-
-        private bool m_bHandlersRegistered;
 
         private OutputPageData m_outputPageData = new OutputPageData(new List<ItemData>(), true);
         private BurningData m_burningData = new BurningData();

@@ -52,12 +52,9 @@ namespace MovieStudio.Output
             wizard.NavigationControl = wizardNav;
             wizard.Title = wizardTitle;
 
-            if (!m_bHandlersRegistered)
-            {
-                wizard.HelpClick += new HelpClickHandler(wizard_HelpClick);
-                wizard.FinishClick += new RoutedEventHandler(wizard_FinishClick);
-                wizard.AbortClick += new AbortClickHandler(wizard_AbortClick);
-            }
+            wizard.HelpClick += new HelpClickHandler(wizard_HelpClick);
+            wizard.FinishClick += new RoutedEventHandler(wizard_FinishClick);
+            wizard.AbortClick += new AbortClickHandler(wizard_AbortClick);
 
 
             // create pages
